@@ -99,7 +99,8 @@ namespace Http
 
         public void SendBuryReq(List<object> typeParamList, OnRequestFinishedCallback callback = null)
         {
-            var url = "http://203.0.113.10:7001/bury";
+            // ANALYTICS_URL points the events at another server, such as a local one.
+            var url = Environment.GetEnvironmentVariable("ANALYTICS_URL") ?? "http://203.0.113.10:7001/bury";
 
             // The first array element holds the fields common to every event; for example, a new
             // player on version 1.0 gives is_new 1 and v "1.0".

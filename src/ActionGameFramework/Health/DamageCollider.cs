@@ -12,7 +12,7 @@ namespace ActionGameFramework.Health
     {
         protected void OnCollisionEnter(Collision c)
         {
-            Damager damager = c.gameObject.GetComponent<Damager>();
+            DragonDamager damager = c.gameObject.GetComponent<DragonDamager>();
 
             // Objects without a Damager, or whose damager has used up its hit limit, pass through
             // with no effect.

@@ -12,7 +12,7 @@ namespace ActionGameFramework.Health
     {
         protected void OnTriggerEnter(Collider triggeredCollider)
         {
-            Damager damager = triggeredCollider.GetComponent<Damager>();
+            DragonDamager damager = triggeredCollider.GetComponent<DragonDamager>();
 
             if(damager == null)
                 return;

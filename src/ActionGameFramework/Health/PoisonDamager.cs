@@ -13,7 +13,7 @@ using System.Collections.Generic;
 
 namespace ActionGameFramework.Health
 {
-    public class PoisonDamager : Damager
+    public class PoisonDamager : DragonDamager
     {
         public string poisonFactorFormat = "<b>Poison Factor:</b> {0}";
         public float poisonRate = 1f;

@@ -1,0 +1,34 @@
+/*
+ * Turns the pointer presses on an object into plain callbacks: Get adds (or finds) the listener on
+ * the object, and onDown / onUp are called with that object.
+ */
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class EventTriggerListener : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
+{
+    public delegate void VoidDelegate(GameObject go);
+
+    public VoidDelegate onDown;
+    public VoidDelegate onUp;
+
+    public static EventTriggerListener Get(GameObject go)
+    {
+        EventTriggerListener listener = go.GetComponent<EventTriggerListener>();
+        if (listener == null)
+        {
+            listener = go.AddComponent<EventTriggerListener>();
+        }
+        return listener;
+    }
+
+    public void OnPointerDown(PointerEventData eventData)
+    {
+        if (onDown != null) onDown(gameObject);
+    }
+
+    public void OnPointerUp(PointerEventData eventData)
+    {
+        if (onUp != null) onUp(gameObject);
+    }
+}
