@@ -178,6 +178,12 @@ public class Host
         var go = t.gameObject;
         var sb = new StringBuilder(new string(' ', depth * 2)).Append(go.name).Append(go.activeSelf ? " [on]" : " [off]");
         if (go.tag != "Untagged") sb.Append(" tag=").Append(go.tag);
+        if (go.GetComponent<Collider>() != null)
+        {
+            // Where the user sees it, to press or drag onto.
+            Vector3 p = ScreenPoint(go);
+            sb.Append(" at ").Append(((int)p.x).ToString()).Append(',').Append(((int)p.y).ToString());
+        }
         foreach (var c in go.GetComponents<Component>())
         {
             switch (c)
