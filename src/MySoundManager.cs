@@ -51,10 +51,13 @@ public class MySoundManager
     //播放背景音乐
     public void PlayBGM(string name)
     {
-        // Returns without touching current music when music is off. Calling again with the same
+        // With music off it stops the current music and returns. Calling again with the same
         // clip name while the flag is set does nothing, so scenes can call it freely.
         if (!DataMgr.instance.musicOn)
+        {
+            stopBgm();
             return;
+        }
 
         //如果已经存在一个背景音乐
         if (m_Insatnce.bgmAS.clip != null && m_Insatnce.bgmAS.clip.name == name && m_IsPlayingBgm)

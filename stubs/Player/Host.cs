@@ -110,10 +110,10 @@ public class Host
         return null;
     }
 
-    /// <summary>Where an object shows on the screen: through the UI camera, else the main camera.</summary>
+    /// <summary>Where an object shows on the screen: through the UI camera on a canvas, else the main camera.</summary>
     static Vector3 ScreenPoint(GameObject go)
     {
-        var cam = Lookup("Camera_UI")?.GetComponent<Camera>() ?? Camera.main;
+        var cam = go.GetComponentInParent<Canvas>() != null || Camera.main == null ? Lookup("Camera_UI")?.GetComponent<Camera>() : Camera.main;
         return cam != null ? cam.WorldToScreenPoint(go.transform.position) : Input.mousePosition;
     }
 
@@ -137,16 +137,18 @@ public class Host
         string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x))
         {
+            // What lies under the point, as the UI camera sees it.
             Input.mousePosition = new Vector3(x, Float(xy[1]), 0);
-            pressed = null;
+            var cam = Lookup("Camera_UI")?.GetComponent<Camera>() ?? Camera.main;
+            pressed = cam != null && Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out RaycastHit hit) ? hit.collider.gameObject : null;
         }
         else
         {
             pressed = Target(arg);
             if (pressed == null) return;
             Input.mousePosition = ScreenPoint(pressed);
-            Handler<IPointerDownHandler>(pressed)?.OnPointerDown(Event(pressed));
         }
+        if (pressed != null) Handler<IPointerDownHandler>(pressed)?.OnPointerDown(Event(pressed));
         Input.mouseHeld = true;
         Runtime.Step(Runtime.fixedStep);
     }
@@ -178,7 +180,7 @@ public class Host
         var go = t.gameObject;
         var sb = new StringBuilder(new string(' ', depth * 2)).Append(go.name).Append(go.activeSelf ? " [on]" : " [off]");
         if (go.tag != "Untagged") sb.Append(" tag=").Append(go.tag);
-        if (go.GetComponent<Collider>() != null)
+        if (go.GetComponents<Collider>().Length > 0)
         {
             // Where the user sees it, to press or drag onto.
             Vector3 p = ScreenPoint(go);
@@ -191,6 +193,8 @@ public class Host
                 case Text x: sb.Append(" Text(\"").Append(x.text.Replace("\n", "\\n")).Append("\")"); break;
                 case Image i: sb.Append(" Image(").Append(i.sprite != null ? i.sprite.name : "none").Append(i.fillAmount < 1 ? ", fill " + i.fillAmount.ToString("0.##", CultureInfo.InvariantCulture) : "").Append(")"); break;
                 case Button b: sb.Append(b.interactable ? " Button" : " Button(not interactable)"); break;
+                case Core.Health.DamageableBehaviour d: sb.Append(" <").Append(d.GetType().Name).Append(" hp ").Append(d.configuration.currentHealth.ToString(CultureInfo.InvariantCulture)).Append(">"); break;
+                case AudioSource a: sb.Append(" Audio(").Append(a.clip != null ? a.clip.name : "none").Append(a.isPlaying ? a.loop ? ", looping" : ", playing" : "").Append(")"); break;
                 case Transform _: break;
                 case MonoBehaviour m when m.GetType().Assembly != typeof(UnityEngine.Object).Assembly: sb.Append(" <").Append(m.GetType().Name).Append(">"); break;
             }

@@ -17,6 +17,8 @@ public static class Game
     static HttpListener listener;
     public static readonly List<string> events = new List<string>();
     public static string dataDir;
+    /// <summary>The exceptions that the game's scripts threw (the engine logs and goes on, as Unity does).</summary>
+    public static readonly List<string> exceptions = new List<string>();
     public static StringWriter output;
 
     /// <summary>Points analytics at a listener of our own, once.</summary>
@@ -47,6 +49,8 @@ public static class Game
     public static void Forget()
     {
         typeof(DataMgr).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(MySoundManager).GetField("m_Insatnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(StaticDataMgr).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         ((System.Collections.IDictionary)typeof(EventCenter).GetField("m_EventTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
     }
 
@@ -60,8 +64,21 @@ public static class Game
         beforeStart?.Invoke();
         lock (events) events.Clear();
         output = new StringWriter();
+        exceptions.Clear();
+        Debug.sink = (type, message) => { if (type == LogType.Exception) exceptions.Add(message); };
         var host = new Host(output);
         host.Start();
+        return host;
+    }
+
+    /// <summary>A start on a save of this device (changed as given) that runs on into the level scene.</summary>
+    public static Host StartLevel(Action<DataMgr> change, int seed = 1)
+    {
+        var dir = WriteSave(d => { d.isAgree = true; change(d); });
+        UnityEngine.Random.InitState(seed);
+        var host = Start(dir);
+        host.Execute("wait 4");
+        Assert.Equal("level1", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         return host;
     }
 
