@@ -23,17 +23,22 @@ namespace UnityEngine
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name;
 
+        /// <summary>As in Unity, the object goes at the end of the frame; until then it is still there.</summary>
         public static void Destroy(Object o) => Destroy(o, 0);
         public static void Destroy(Object o, float delay)
         {
             if (IsNull(o)) return;
-            if (delay > 0) { Runtime.After(delay, () => Destroy(o)); return; }
+            if (delay > 0) Runtime.After(delay, () => Destroy(o));
+            else Runtime.DestroyAtFrameEnd(o);
+        }
+        public static void DestroyImmediate(Object o)
+        {
+            if (IsNull(o)) return;
             if (o is GameObject go) go.DestroyNow();
             else if (o is Transform t) t.gameObject.DestroyNow();
             else if (o is Component c) c.gameObject.RemoveComponent(c);
             else o.destroyed = true;
         }
-        public static void DestroyImmediate(Object o) => Destroy(o);
         public static void DontDestroyOnLoad(Object o)
         {
             GameObject go = o as GameObject ?? (o as Component)?.gameObject;

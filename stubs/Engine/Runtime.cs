@@ -22,6 +22,8 @@ namespace UnityEngine
         public static event Action onFrame;
         static readonly Queue<Action> mainThread = new Queue<Action>();
         internal static Action pendingSceneLoad;
+        static readonly List<Object> toDestroy = new List<Object>();
+        internal static void DestroyAtFrameEnd(Object o) { if (!toDestroy.Contains(o)) toDestroy.Add(o); }
         public static bool quitRequested;
         public static int frameCount;
         public static float fixedStep = 1f / 30f;
@@ -42,7 +44,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var r in roots.ToList()) r.DestroyNow();
-            roots.Clear(); behaviours.Clear(); coroutines.Clear(); delayed.Clear(); contacts.Clear();
+            roots.Clear(); behaviours.Clear(); toDestroy.Clear(); coroutines.Clear(); delayed.Clear(); contacts.Clear();
             lock (mainThread) mainThread.Clear();
             pendingSceneLoad = null; quitRequested = false; frameCount = 0;
             onFrame = null;
@@ -181,6 +183,7 @@ namespace UnityEngine
             foreach (var mb in behaviours.ToList()) if (Ready(mb)) Call(mb, "LateUpdate", null);
             foreach (var mb in behaviours.ToList()) if (Ready(mb)) Call(mb, "OnGUI", null);
             Safe(onFrame);
+            foreach (var o in toDestroy.ToList()) { toDestroy.Remove(o); Object.DestroyImmediate(o); }
             var load = pendingSceneLoad; pendingSceneLoad = null;
             load?.Invoke();
         }
