@@ -53,6 +53,25 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>
+        /// As Unity's serializer leaves a new script: serialized arrays and lists empty rather than
+        /// null, and serializable class fields made.
+        /// </summary>
+        internal static void SerializedDefaults(Component c)
+        {
+            if (c.GetType().Assembly == typeof(Object).Assembly) return;
+            for (var t = c.GetType(); t != null && !engineBases.Contains(t); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.GetValue(c) != null || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+                    Type ft = f.FieldType;
+                    if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
+                    else if (ft.IsClass && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && ft != typeof(string) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+                        f.SetValue(c, Activator.CreateInstance(ft));
+                }
+        }
+
         static readonly Type[] engineBases = { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour) };
 
         static void CopyFields(Component from, Component to, Dictionary<object, object> map)
@@ -88,8 +107,22 @@ namespace UnityEngine
                     var nd = (IDictionary)Activator.CreateInstance(v.GetType());
                     foreach (DictionaryEntry i in d) nd[i.Key] = i.Value;
                     return nd;
-                default: return v;
+                default:
+                    var t = v.GetType();
+                    if (t.IsClass && t != typeof(string) && t.IsSerializable && !(v is Delegate)) return CopySerializable(v, map);
+                    return v;
             }
+        }
+
+        /// <summary>A [Serializable] class is copied with its serialized fields, as Unity's serializer would.</summary>
+        static object CopySerializable(object v, Dictionary<object, object> map)
+        {
+            var copy = Activator.CreateInstance(v.GetType(), true);
+            for (var t = v.GetType(); t != null && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!typeof(Delegate).IsAssignableFrom(f.FieldType) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsDefined(typeof(NonSerializedAttribute), false))
+                        f.SetValue(copy, Map(f.GetValue(v), map));
+            return copy;
         }
     }
 }

@@ -112,6 +112,7 @@ namespace UnityEngine
         public Component AddComponent(Type t)
         {
             var c = (Component)Activator.CreateInstance(t, true);
+            Cloner.SerializedDefaults(c);
             AddComponentInstance(c);
             Runtime.Created(c);
             return c;
@@ -135,7 +136,9 @@ namespace UnityEngine
         public Component GetComponent(Type t)
         {
             foreach (var c in components) if (t.IsInstanceOfType(c)) return c;
-            if (placeholder && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract) return AddComponent(t);
+            // A blank stand-in for a scene part supplies the engine's parts it is asked for; the
+            // game's own scripts are only where the scene list puts them.
+            if (placeholder && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t.Assembly == typeof(Object).Assembly) return AddComponent(t);
             return null;
         }
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();

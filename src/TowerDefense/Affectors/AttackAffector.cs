@@ -1,6 +1,6 @@
 /*
  * A tower's gun: every 1 / fireRate seconds (stretched by reduceSpeed, 1 = full speed) it hits the
- * nearest target in its targetter's range for damage, unless the battle is paused.
+ * nearest target in its targetter's range for damage, unless the battle is paused or over.
  */
 using Core.Utilities;
 using TowerDefense.Game;
@@ -27,7 +27,7 @@ namespace TowerDefense.Affectors
 
         protected virtual void Update()
         {
-            if (Singleton<GameStateManager>.instanceExists && Singleton<GameStateManager>.instance.isPaused)
+            if (Singleton<GameStateManager>.instanceExists && !Singleton<GameStateManager>.instance.isFighting)
             {
                 return;
             }

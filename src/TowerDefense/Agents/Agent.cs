@@ -1,10 +1,12 @@
 /*
  * One of the player's monsters on the lane. It walks at speed toward the nearest tower and, once
- * within attackRange, hits it every attackInterval seconds; while the battle is paused it stands
- * still. Its own damage goes through AgentArmor and then AgentGuard where it has them.
+ * within attackRange, hits it every attackInterval seconds; while the battle is paused or over it
+ * stands still. Its own damage goes through AgentArmor and then AgentGuard where it has them, and
+ * it hands its side to the affectors it carries when it starts.
  */
 using ActionGameFramework.Health;
 using Core.Health;
+using TowerDefense.Affectors;
 using Core.Utilities;
 using TowerDefense.Game;
 using TowerDefense.Towers;
@@ -22,6 +24,14 @@ namespace TowerDefense.Agents
         public float attackInterval = 1;
 
         float m_AttackTimer;
+
+        protected virtual void Start()
+        {
+            foreach (var affector in GetComponentsInChildren<Affector>(true))
+            {
+                affector.Initialize(configuration.alignmentProvider);
+            }
+        }
 
         public override void TakeDamage(float damageValue, Vector3 damagePoint, IAlignmentProvider alignment, bool showFloat)
         {
@@ -59,7 +69,7 @@ namespace TowerDefense.Agents
 
         protected virtual void Update()
         {
-            if (Singleton<GameStateManager>.instanceExists && Singleton<GameStateManager>.instance.isPaused)
+            if (Singleton<GameStateManager>.instanceExists && !Singleton<GameStateManager>.instance.isFighting)
             {
                 return;
             }

@@ -10,6 +10,7 @@ namespace TowerDefense.Game
     {
         public bool isPaused { get; private set; }
         public bool isRunning { get; private set; }
+        public bool isFighting => isRunning && !isPaused;
 
         public void GameStart()
         {

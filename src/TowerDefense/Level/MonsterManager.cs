@@ -19,11 +19,15 @@ namespace TowerDefense.Level
             int typeId = (int)row["type_id"];
             Card card = DataMgr.instance.GetCard(typeId);
             int grow = card == null ? 0 : card.lv - 1;
+            // The monster's model is the one of the card's tier, as on the board.
+            int tier = card == null ? 0 : Mathf.Max(0, System.Array.IndexOf(card.cardIds, cardId));
+            string[] models = (string[])TableDataMgr.Ins.monsters[typeId]["model"];
 
-            GameObject go = new GameObject("monster" + cardId);
-            go.transform.position = startNode.position;
-            go.AddComponent<BoxCollider>();
-            Agent agent = go.AddComponent<Agent>();
+            GameObject go = Instantiate(Resources.Load<GameObject>("Monsters/Soldier/Prefabs/" + models[tier]), startNode.position, Quaternion.identity);
+            go.name = "monster" + cardId;
+            if (go.GetComponent<Collider>() == null) go.AddComponent<BoxCollider>();
+            Agent agent = go.GetComponent<Agent>();
+            if (agent == null) agent = go.AddComponent<Agent>();
             agent.configuration.alignmentProvider = Singleton<LevelManager>.instance.monsterAlignment;
             agent.configuration.SetMaxHealth((int)row["life"] + (int)row["life_grow"] * grow);
             agent.attack = (int)row["attack"] + (int)row["attack_grow"] * grow;

@@ -1,0 +1,274 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ActionGameFramework.Health;
+using ActionGameFramework.Projectiles;
+using Core.Health;
+using Core.Utilities;
+using TowerDefense.Affectors;
+using TowerDefense.Agents;
+using TowerDefense.Agents.Data;
+using TowerDefense.Effects;
+using TowerDefense.Game;
+using TowerDefense.Level;
+using TowerDefense.Towers;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class BattleTests
+{
+    static Agent Launch(int cardId) => Singleton<MonsterManager>.instance.CreateMonster(cardId, 0);
+    static List<Tower> Towers => Host.Lookup("tower").GetComponentsInChildren<Tower>().ToList();
+    static SimpleAlignment TowerSide => Singleton<LevelManager>.instance.towerAlignment;
+
+    [Fact]
+    public void MonsterWalksToTheTowersAndBothSidesFightUntilOneFalls()
+    {
+        var host = Game.StartLevel(d => d.level = 1);
+        var monster = Launch(211);
+        Vector3 start = monster.transform.position;
+        Assert.Equal(Host.Lookup("node/start").transform.position, start);
+        host.Execute("wait 1");
+        Assert.True(monster.transform.position.x > start.x);
+        Assert.True(monster.configuration.currentHealth < monster.configuration.maxHealth);
+        host.Execute("wait 2");
+        Assert.Contains(Towers, t => t.configuration.currentHealth < t.configuration.maxHealth);
+        Assert.True(Host.Lookup("GameUI/Fight/GoHpChgMount").transform.childCount > 0);
+        host.Execute("wait 10");
+        Assert.False(monster);
+        Assert.Empty(Game.exceptions);
+    }
+
+    [Fact]
+    public void ArmorTakesAFixedAmountAndGuardBlocksAFewHits()
+    {
+        Game.StartLevel(d => d.level = 1);
+        var heavy = Launch(111);
+        heavy.TakeDamage(6, heavy.position, TowerSide, false);
+        Assert.Equal(80 - (6 - 2), heavy.configuration.currentHealth);
+        heavy.TakeDamage(1, heavy.position, TowerSide, false);
+        Assert.Equal(76, heavy.configuration.currentHealth);
+
+        var knight = Launch(411);
+        knight.TakeDamage(6, knight.position, TowerSide, false);
+        Assert.NotNull(Host.Lookup("monster411/Visuals/FiringPoint/Soldier_shield(Clone)"));
+        knight.TakeDamage(6, knight.position, TowerSide, false);
+        knight.TakeDamage(6, knight.position, TowerSide, false);
+        // two blocks of 5, then the whole hit
+        Assert.Equal(80 - 1 - 1 - 6, knight.configuration.currentHealth);
+        Assert.False(Host.Lookup("monster411/Visuals/FiringPoint/Soldier_shield(Clone)").activeSelf);
+    }
+
+    [Fact]
+    public void PoisonTowerPoisonsMonstersInRangeUntilTheyLeave()
+    {
+        var host = Game.StartLevel(d => d.level = 5);
+        Assert.Contains(Host.Lookup("tower").GetComponentsInChildren<PoisonAffector>(), p => p != null);
+        var monster = Launch(211);
+        host.Execute("wait 0.2");
+        Assert.Null(monster.GetComponent<AgentPoison>());
+        host.Execute("wait 1.5");
+        Assert.NotNull(monster.GetComponent<AgentPoison>());
+        monster.transform.position = new Vector3(-50, 0, 0);
+        monster.speed = 0;
+        host.Execute("wait 1");
+        Assert.NotNull(monster.GetComponent<AgentPoison>());
+        float hp = monster.configuration.currentHealth;
+        host.Execute("wait 1.2");
+        Assert.True(monster.configuration.currentHealth < hp);
+        host.Execute("wait 2");
+        Assert.Null(monster.GetComponent<AgentPoison>());
+    }
+
+    [Fact]
+    public void PoisonStacksByItsStrongestFactor()
+    {
+        var host = Game.StartLevel(d => d.level = 1);
+        Singleton<GameStateManager>.instance.Pause();
+        var monster = Launch(311);
+        var poison = monster.gameObject.AddComponent<AgentPoison>();
+        poison.Initialize(2, 1, 5);
+        poison.Initialize(7, 1, 5);
+        float hp = monster.configuration.currentHealth;
+        host.Execute("wait 1.05");
+        Assert.Equal(hp - 7, monster.configuration.currentHealth);
+        poison.RemovePoison(7);
+        host.Execute("wait 1");
+        Assert.Equal(hp - 9, monster.configuration.currentHealth);
+        poison.RemovePoison(2);
+        host.Execute("frames 1");
+        Assert.Null(monster.GetComponent<AgentPoison>());
+    }
+
+    [Fact]
+    public void PoisonDamagerProjectilePoisonsTheMonsterItWasAimedAt()
+    {
+        var host = Game.StartLevel(d => d.level = 1);
+        var aimed = Launch(211);
+        var other = Launch(311);
+        other.transform.position += new Vector3(0, 0.2f, 0);
+        var shot = new GameObject("shot");
+        shot.transform.position = aimed.position + new Vector3(-3, 0, 0);
+        shot.AddComponent<SphereCollider>().isTrigger = true;
+        shot.AddComponent<Rigidbody>().isKinematic = true;
+        var damager = shot.AddComponent<PoisonDamager>();
+        damager.damage = 3;
+        damager.duration = 1;
+        shot.AddComponent<HomingLinearProjectile>().SetHomingTarget(aimed);
+        host.Execute("wait 0.5");
+        Assert.NotNull(aimed.GetComponent<AgentPoison>());
+        Assert.Null(other.GetComponent<AgentPoison>());
+    }
+
+    [Fact]
+    public void DragonSlowsTheTowersInItsRangeUntilItLeaves()
+    {
+        var host = Game.StartLevel(d => d.level = 1);
+        var dragon = Launch(511);
+        host.Execute("wait 0.2");
+        var gun = Towers[0].GetComponentInChildren<AttackAffector>();
+        Assert.NotNull(Towers[0].GetComponent<TowerReduceSpeed>());
+        Assert.Equal(0.8f, gun.reduceSpeed);
+        dragon.transform.position = new Vector3(-50, 0, 0);
+        dragon.speed = 0;
+        host.Execute("wait 2.5");
+        Assert.Null(Towers[0].GetComponent<TowerReduceSpeed>());
+        Assert.Equal(1f, gun.reduceSpeed);
+    }
+
+    [Fact]
+    public void DamageZonesScaleTheHitsOfDamagersThatMeetThem()
+    {
+        Runtime.Reset();
+        var target = new GameObject("target");
+        target.AddComponent<BoxCollider>();
+        var body = target.AddComponent<DamageableBehaviour>();
+        var zone = target.AddComponent<DamageCollider>();
+        zone.damageScale = 2;
+        var bolt = new GameObject("bolt");
+        bolt.transform.position = new Vector3(-3, 0, 0);
+        bolt.AddComponent<BoxCollider>();
+        bolt.AddComponent<Rigidbody>().velocity = new Vector3(10, 0, 0);
+        var damager = bolt.AddComponent<DragonDamager>();
+        damager.damage = 5;
+        damager.maxDamageCount = 1;
+        Runtime.Run(0.5f);
+        Assert.Equal(90, body.configuration.currentHealth);
+        Assert.Equal(1, damager.damagedCount);
+
+        var trigger = new GameObject("trigger");
+        trigger.transform.position = new Vector3(20, 0, 0);
+        trigger.AddComponent<BoxCollider>().isTrigger = true;
+        var triggerBody = trigger.AddComponent<DamageableBehaviour>();
+        trigger.AddComponent<DamageTrigger>().damageScale = 0.5f;
+        var spark = new GameObject("spark");
+        spark.transform.position = new Vector3(17, 0, 0);
+        spark.AddComponent<BoxCollider>();
+        spark.AddComponent<Rigidbody>().velocity = new Vector3(10, 0, 0);
+        spark.AddComponent<DragonDamager>().damage = 8;
+        Runtime.Run(0.5f);
+        Assert.Equal(96, triggerBody.configuration.currentHealth);
+
+        var wall = new GameObject("wall");
+        wall.transform.position = new Vector3(0, 10, 0);
+        wall.AddComponent<BoxCollider>();
+        var shell = new GameObject("shell");
+        shell.transform.position = new Vector3(0, 7, 0);
+        shell.AddComponent<BoxCollider>();
+        shell.AddComponent<Rigidbody>().velocity = new Vector3(0, 10, 0);
+        var mover = shell.AddComponent<ProjectileMover>();
+        mover.flash = new GameObject("flash");
+        mover.hit = new GameObject("hit");
+        mover.hit.AddComponent<ParticleSystem>();
+        mover.SetDestination(wall.transform.position);
+        Runtime.Run(0.1f);
+        Assert.Contains(Runtime.Roots, g => g.name == "flash(Clone)");
+        Runtime.Run(0.5f);
+        Assert.False(shell);
+        Assert.Contains(Runtime.Roots, g => g.name == "hit(Clone)");
+    }
+
+    [Fact]
+    public void PauseHoldsTheBattleAndUnpauseLetsItGoOn()
+    {
+        var host = Game.StartLevel(d => d.level = 1);
+        var monster = Launch(211);
+        host.Execute("wait 0.5");
+        Singleton<GameStateManager>.instance.Pause();
+        Vector3 at = monster.transform.position;
+        float hp = monster.configuration.currentHealth;
+        host.Execute("wait 2");
+        Assert.Equal(at, monster.transform.position);
+        Assert.Equal(hp, monster.configuration.currentHealth);
+        Singleton<GameStateManager>.instance.Unpause();
+        host.Execute("wait 1");
+        Assert.NotEqual(at, monster.transform.position);
+    }
+
+    [Fact]
+    public void BreakingTheLastTowerClearsTheLevelOnceAndLeadsToTheNext()
+    {
+        var host = Game.StartLevel(d => d.level = 1);
+        int cleared = 0;
+        Singleton<LevelManager>.instance.levelFailed += () => cleared++;
+        for (int i = 0; i < 40 && Towers.Count > 0; i++)
+        {
+            Launch(214);
+            host.Execute("wait 1");
+        }
+        Assert.Empty(Towers);
+        Assert.Equal(1, cleared);
+        host.Execute("wait 3");
+        Assert.Equal(2, DataMgr.instance.level);
+        Assert.Contains(4, DataMgr.instance.monsterType);
+        Assert.True(Host.Lookup("GameUI/Fight/Card/card1").activeSelf);
+        Assert.True(Host.Lookup("GameUI/Fight/Card/card2").activeSelf);
+        Assert.False(Host.Lookup("GameUI/Fight/Card/card3").activeSelf);
+        Assert.True(Host.Lookup("GameUI/Fight/BtnToNext").activeSelf);
+        string save = File.ReadAllText(Game.SaveFile);
+        Assert.Contains("<level>2</level>", save);
+        Assert.Contains("\"type\":\"group_level\",\"data\":{\"level\":2}", Game.Events);
+
+        host.Execute("click GameUI/Fight/BtnToNext");
+        host.Execute("frames 2");
+        Assert.Equal(2, Towers.Count);
+        Assert.All(Towers, t => Assert.Equal(t.configuration.maxHealth, t.configuration.currentHealth));
+        Assert.Equal(49, Host.Lookup("GameUI/Fight/QiPan/GameController").GetComponentsInChildren<Item>().Length);
+        Assert.Empty(Game.exceptions);
+    }
+
+    [Fact]
+    public void PoolsAndHelpersWorkWhenPlaced()
+    {
+        Runtime.Reset();
+        var pool = new GameObject("pool").AddComponent<ObjectPool>();
+        var coin = pool.GetGameObject("coin");
+        Assert.Equal("coin(Clone)", coin.name);
+        coin.tag = "coin";
+        pool.SetGameObject(coin);
+        Assert.False(coin.activeSelf);
+        Assert.Same(coin, pool.GetGameObject("coin"));
+        Assert.True(coin.activeSelf);
+
+        var a = new GameObject("a").AddComponent<Rigidbody>();
+        var b = new GameObject("b").AddComponent<Rigidbody>();
+        b.transform.position = new Vector3(2, 4, 0);
+        b.velocity = new Vector3(0, 2, 0);
+        Assert.Equal(new Vector3(1, 2, 0), VectorHelper.FindAveragePosition(new[] { a, b }));
+        Assert.Equal(new Vector3(0, 1, 0), VectorHelper.FindAverageVelocity(new List<Rigidbody> { a, b }));
+
+        var fx = new GameObject("fx");
+        fx.SetActive(false);
+        var selector = fx.AddComponent<MobileParticleSelector>();
+        selector.defaultParticles = new GameObject("default").AddComponent<ParticleSystem>();
+        selector.mobileParticles = new GameObject("mobile").AddComponent<ParticleSystem>();
+        fx.SetActive(true);
+        Assert.False(selector.defaultParticles.gameObject.activeSelf);
+        Assert.True(selector.mobileParticles.gameObject.activeSelf);
+
+        var config = ScriptableObject.CreateInstance<AgentConfiguration>();
+        config.agentPrefab = new GameObject("agent").AddComponent<Agent>();
+        Assert.NotNull(Object.Instantiate(config.agentPrefab).GetComponent<Agent>());
+    }
+}
