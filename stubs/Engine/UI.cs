@@ -86,9 +86,12 @@ namespace UnityEngine.UI
         public bool supportRichText = true;
     }
 
-    public class Selectable : UIBehaviour
+    /// <summary>Takes the presses on it, so that they go no further up the hierarchy.</summary>
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         public bool interactable = true;
+        public virtual void OnPointerDown(PointerEventData eventData) { }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
         public Graphic targetGraphic;
         public Image image => GetComponent<Image>();
     }

@@ -16,7 +16,8 @@ public class Host
 @"commands:
   wait <seconds>        advance time (frames of 1/30 s)
   frames <n>            advance n frames
-  click <path>          press and release on the object at path (its Button, pointer handlers)
+  click <path>          press and release on the object at path (its Button, pointer handlers);
+                        name#n in a path is the n-th of several children called name
   press <path>          put the pointer down on the object at path
   press <x> <y>         put the pointer down at a screen point
   move <x> <y>          move the pointer to a screen point (one frame)
@@ -84,7 +85,11 @@ public class Host
             Transform t = root.transform;
             foreach (var part in parts.Skip(1))
             {
-                t = t.Cast<Transform>().FirstOrDefault(c => c.name == part);
+                // "name#n" is the n-th of several children of that name, as tree prints them.
+                int hash = part.LastIndexOf('#');
+                string name = hash > 0 ? part.Substring(0, hash) : part;
+                int n = hash > 0 && int.TryParse(part.Substring(hash + 1), out int k) ? k : 1;
+                t = t.Cast<Transform>().Where(c => c.name == name).Skip(n - 1).FirstOrDefault();
                 if (t == null) break;
             }
             if (t != null) return t.gameObject;
@@ -100,14 +105,15 @@ public class Host
         return go;
     }
 
-    static T Handler<T>(GameObject go) where T : class
+    /// <summary>As the event system does: every handler on the nearest object, from go upward, that has one.</summary>
+    static T[] Handlers<T>(GameObject go) where T : class
     {
         for (var t = go.transform; t != null; t = t.parent)
         {
-            var h = t.gameObject.GetComponents<T>().FirstOrDefault(c => !(c is Behaviour b) || b.isActiveAndEnabled);
-            if (h != null) return h;
+            var h = t.gameObject.GetComponents<T>().Where(c => !(c is Behaviour b) || b.isActiveAndEnabled).ToArray();
+            if (h.Length > 0) return h;
         }
-        return null;
+        return new T[0];
     }
 
     /// <summary>Where an object shows on the screen: through the UI camera on a canvas, else the main camera.</summary>
@@ -117,6 +123,12 @@ public class Host
         return cam != null ? cam.WorldToScreenPoint(go.transform.position) : Input.mousePosition;
     }
 
+    /// <summary>As Unity does, a script's exception is logged and the player goes on.</summary>
+    static void Safe(System.Action a)
+    {
+        try { a(); } catch (System.Exception e) { Debug.LogException(e); }
+    }
+
     PointerEventData Event(GameObject go) => new PointerEventData { position = Input.mousePosition, pointerPress = go };
 
     void Click(string path)
@@ -124,11 +136,13 @@ public class Host
         var go = Target(path);
         if (go == null) return;
         Input.mousePosition = ScreenPoint(go);
-        Handler<IPointerDownHandler>(go)?.OnPointerDown(Event(go));
-        Handler<IPointerUpHandler>(go)?.OnPointerUp(Event(go));
-        var click = Handler<IPointerClickHandler>(go);
-        if (click is Selectable s && !s.interactable) output.WriteLine(path + " is not interactable");
-        click?.OnPointerClick(Event(go));
+        foreach (var h in Handlers<IPointerDownHandler>(go)) Safe(() => h.OnPointerDown(Event(go)));
+        foreach (var h in Handlers<IPointerUpHandler>(go)) Safe(() => h.OnPointerUp(Event(go)));
+        foreach (var h in Handlers<IPointerClickHandler>(go))
+        {
+            if (h is Selectable s && !s.interactable) output.WriteLine(path + " is not interactable");
+            Safe(() => h.OnPointerClick(Event(go)));
+        }
         Runtime.Step(Runtime.fixedStep);
     }
 
@@ -148,7 +162,7 @@ public class Host
             if (pressed == null) return;
             Input.mousePosition = ScreenPoint(pressed);
         }
-        if (pressed != null) Handler<IPointerDownHandler>(pressed)?.OnPointerDown(Event(pressed));
+        if (pressed != null) foreach (var h in Handlers<IPointerDownHandler>(pressed)) Safe(() => h.OnPointerDown(Event(pressed)));
         Input.mouseHeld = true;
         Runtime.Step(Runtime.fixedStep);
     }
@@ -162,7 +176,7 @@ public class Host
     void Release()
     {
         Input.mouseHeld = false;
-        if (pressed != null) Handler<IPointerUpHandler>(pressed)?.OnPointerUp(Event(pressed));
+        if (pressed != null) { var p = pressed; foreach (var h in Handlers<IPointerUpHandler>(p)) Safe(() => h.OnPointerUp(Event(p))); }
         pressed = null;
         Runtime.Step(Runtime.fixedStep);
     }
@@ -178,7 +192,13 @@ public class Host
     void Print(Transform t, int depth)
     {
         var go = t.gameObject;
-        var sb = new StringBuilder(new string(' ', depth * 2)).Append(go.name).Append(go.activeSelf ? " [on]" : " [off]");
+        var sb = new StringBuilder(new string(' ', depth * 2)).Append(go.name);
+        if (t.parent != null)
+        {
+            var twins = t.parent.Cast<Transform>().Where(c => c.name == go.name).ToList();
+            if (twins.Count > 1) sb.Append('#').Append(twins.IndexOf(t) + 1);
+        }
+        sb.Append(go.activeSelf ? " [on]" : " [off]");
         if (go.tag != "Untagged") sb.Append(" tag=").Append(go.tag);
         if (go.GetComponents<Collider>().Length > 0)
         {
