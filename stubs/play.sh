@@ -4,8 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 port="${ANALYTICS_PORT:-7001}"
-dotnet build stubs/AnalyticsServer -v q -nologo >/dev/null
-dotnet build stubs/Player -v q -nologo >/dev/null
+dotnet build stubs/AnalyticsServer -v q -nologo -clp:ErrorsOnly
+dotnet build stubs/Player -v q -nologo -clp:ErrorsOnly
 dotnet stubs/AnalyticsServer/bin/Debug/net10.0/AnalyticsServer.dll "$port" > "${ANALYTICS_LOG:-analytics.log}" 2>&1 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT

@@ -67,7 +67,7 @@ namespace UnityEngine
                     Type ft = f.FieldType;
                     if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
-                    else if (ft.IsClass && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && ft != typeof(string) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+                    else if (ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft) && ft != typeof(string) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
                         f.SetValue(c, Activator.CreateInstance(ft));
                 }
         }
@@ -109,7 +109,7 @@ namespace UnityEngine
                     return nd;
                 default:
                     var t = v.GetType();
-                    if (t.IsClass && t != typeof(string) && t.IsSerializable && !(v is Delegate)) return CopySerializable(v, map);
+                    if (t.IsClass && t != typeof(string) && t.IsDefined(typeof(SerializableAttribute), false) && !(v is Delegate)) return CopySerializable(v, map);
                     return v;
             }
         }
