@@ -23,7 +23,7 @@ namespace DG.Tweening
         internal Ease ease = Ease.OutQuad;
         internal bool playing = true, started, complete, killed, autoKill = true, ignoreTimeScale;
         internal Sequence parent;
-        public TweenCallback onStart, onPlay, onComplete, onUpdate, onKill;
+        public TweenCallback onStart, onPlay, onComplete, onUpdate;
         public object target;
 
         internal float FullDuration => loops < 0 ? float.PositiveInfinity : duration * loops;
@@ -66,7 +66,6 @@ namespace DG.Tweening
             if (killed) return;
             if (complete) Complete();
             killed = true; playing = false;
-            onKill?.Invoke();
             DOTween.active.Remove(this);
         }
         public void Play() { playing = true; }
@@ -78,7 +77,6 @@ namespace DG.Tweening
             Goto(0);
         }
         internal float initialDelay;
-        public void Rewind() { complete = false; started = false; position = 0; playing = false; }
         public Tween Goto(float t, bool andPlay) { Goto(t); playing = andPlay; return this; }
     }
 
@@ -93,7 +91,6 @@ namespace DG.Tweening
     public sealed class Sequence : Tween
     {
         internal readonly List<(float at, Tween tween)> items = new List<(float, Tween)>();
-        internal readonly List<(float at, TweenCallback cb)> callbacks = new List<(float, TweenCallback)>();
         internal float lastStart;
         float lastLocal = -1;
         internal Sequence() { ease = Ease.Linear; duration = 0; }
@@ -111,7 +108,6 @@ namespace DG.Tweening
         {
             float local = e * duration;
             if (local < lastLocal) { foreach (var (_, t) in items) { t.complete = false; t.started = false; } lastLocal = -1; }
-            foreach (var (at, cb) in callbacks) if (at > lastLocal && at <= local) cb?.Invoke();
             foreach (var (at, t) in items.ToList())
             {
                 float tl = local - at - t.delay;
@@ -165,12 +161,6 @@ namespace DG.Tweening
         internal static T Register<T>(T t) where T : Tween { Hook(); active.Add(t); return t; }
         public static Sequence Sequence() => Register(new Sequence());
         public static int KillAll(bool complete = false) { int n = active.Count; foreach (var t in active.ToList()) t.Kill(complete); return n; }
-        public static int Kill(object target, bool complete = false)
-        {
-            var list = active.Where(t => Equals(t.target, target)).ToList();
-            foreach (var t in list) t.Kill(complete);
-            return list.Count;
-        }
         public static Tweener To(Func<float> get, Action<float> set, float end, float duration)
         {
             float from = 0;
@@ -204,19 +194,15 @@ namespace DG.Tweening
         public static T SetDelay<T>(this T t, float d) where T : Tween { t.delay = t.initialDelay = d; return t; }
         public static T SetAutoKill<T>(this T t, bool a) where T : Tween { t.autoKill = a; return t; }
         public static T SetUpdate<T>(this T t, bool ignoreTimeScale) where T : Tween { t.ignoreTimeScale = ignoreTimeScale; return t; }
-        public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
         public static T OnStart<T>(this T t, TweenCallback c) where T : Tween { t.onStart = c; return t; }
         public static T OnPlay<T>(this T t, TweenCallback c) where T : Tween { t.onPlay = c; return t; }
         public static T OnUpdate<T>(this T t, TweenCallback c) where T : Tween { t.onUpdate = c; return t; }
         public static T OnComplete<T>(this T t, TweenCallback c) where T : Tween { t.onComplete = c; return t; }
-        public static T OnKill<T>(this T t, TweenCallback c) where T : Tween { t.onKill = c; return t; }
 
         public static Sequence Append(this Sequence s, Tween t) { s.Add(s.duration, t); return s; }
         public static Sequence Join(this Sequence s, Tween t) { s.Add(s.lastStart, t); return s; }
         public static Sequence Insert(this Sequence s, float at, Tween t) { s.Add(at, t); return s; }
         public static Sequence AppendInterval(this Sequence s, float interval) { s.duration += interval; return s; }
-        public static Sequence AppendCallback(this Sequence s, TweenCallback c) { s.callbacks.Add((s.duration, c)); return s; }
-        public static Sequence InsertCallback(this Sequence s, float at, TweenCallback c) { s.callbacks.Add((at, c)); s.duration = Math.Max(s.duration, at); return s; }
     }
 
     public static class ShortcutExtensions
@@ -241,19 +227,11 @@ namespace DG.Tweening
             tw.apply = (e, loop, _) => { if (t) t.text = end.Substring(0, (int)Math.Round(end.Length * e)); return 0; };
             return DOTween.Register(tw);
         }
-        public static Tweener DOFade(this Graphic g, float end, float d)
-        {
-            float from = 0;
-            var tw = new Tweener { duration = d, target = g };
-            tw.begin = () => from = g.color.a;
-            tw.apply = (e, loop, _) => { var c = g.color; c.a = from + (end - from) * e; g.color = c; return 0; };
-            return DOTween.Register(tw);
-        }
     }
     public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
     public enum ScrambleMode { None, All }
 
-    public enum DOTweenAnimationType { None, Move, LocalMove, Rotate, LocalRotate, Scale, Fade }
+    public enum DOTweenAnimationType { None, Move, LocalMove, Rotate, LocalRotate, Scale }
 
     /// <summary>The Inspector-made tween: its type and values come from the scene list.</summary>
     public class DOTweenAnimation : MonoBehaviour
@@ -261,7 +239,6 @@ namespace DG.Tweening
         public DOTweenAnimationType animationType;
         public float duration = 1, delay;
         public Vector3 endValueV3;
-        public float endValueFloat;
         public int loops = 1;
         public LoopType loopType;
         public Ease easeType = Ease.OutQuad;
@@ -281,7 +258,6 @@ namespace DG.Tweening
                 case DOTweenAnimationType.Rotate:
                 case DOTweenAnimationType.LocalRotate: tween = DOTween.Vector(t, () => t.localEulerAngles, v => t.localRotation = Quaternion.Euler(v), End, duration); break;
                 case DOTweenAnimationType.Scale: tween = DOTween.Vector(t, () => t.localScale, v => t.localScale = v, End, duration); break;
-                case DOTweenAnimationType.Fade: tween = GetComponent<Graphic>().DOFade(endValueFloat, duration); break;
                 default: tween = DOTween.To(() => 0, _ => { }, 1, duration); break;
             }
             tween.SetEase(easeType).SetLoops(loops, loopType).SetDelay(delay).SetAutoKill(autoKill).OnComplete(() => onComplete.Invoke());

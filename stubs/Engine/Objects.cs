@@ -146,10 +146,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
         public bool CompareTag(string t) => tag == t;
-        public void SendMessage(string method, object arg = null)
-        {
-            foreach (var mb in components.OfType<MonoBehaviour>().ToList()) Runtime.Call(mb, method, arg);
-        }
 
         internal void DestroyNow()
         {
@@ -225,7 +221,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
         public bool CompareTag(string t) => m_go.tag == t;
-        public void SendMessage(string method, object arg = null) => m_go.SendMessage(method, arg);
     }
 
     public class Behaviour : Component
@@ -274,10 +269,6 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (var c in Runtime.coroutines) if (c.owner == this) c.finished = true; }
 
         public void Invoke(string methodName, float time) => Runtime.After(time, () => { if (this) Runtime.Call(this, methodName, null); }, this);
-        public void InvokeRepeating(string methodName, float time, float repeat)
-        {
-            Runtime.After(time, () => { if (!this) return; Runtime.Call(this, methodName, null); InvokeRepeating(methodName, repeat, repeat); }, this, methodName);
-        }
         public void CancelInvoke() => Runtime.CancelInvokes(this, null);
         public void CancelInvoke(string methodName) => Runtime.CancelInvokes(this, methodName);
         public static void print(object message) => Debug.Log(message);
@@ -407,7 +398,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public enum Edge { Left, Right, Top, Bottom }
-        public enum Axis { Horizontal, Vertical }
         public Vector2 sizeDelta = new Vector2(100, 100);
         public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
@@ -427,20 +417,15 @@ namespace UnityEngine
             }
             localPosition = lp;
         }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size) { if (axis == Axis.Horizontal) sizeDelta.x = size; else sizeDelta.y = size; }
     }
 
     public enum Space { World, Self }
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string t) { } }
     [AttributeUsage(AttributeTargets.Field)] public class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float h) { } }
     [AttributeUsage(AttributeTargets.Class)] public class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }
-    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute
     {

@@ -131,10 +131,8 @@ namespace UnityEngine
             {
                 case null: return false;
                 case WaitForSeconds w: return Time.time < w.until;
-                case WaitForSecondsRealtime w: return Time.realtimeSinceStartup < w.until;
                 case AsyncOperation a: return !a.isDone;
                 case Coroutine c: return !c.finished;
-                case CustomYieldInstruction y: return y.keepWaiting;
                 default: return false;
             }
         }
@@ -153,7 +151,6 @@ namespace UnityEngine
                 object y = top.Current;
                 if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
                 if (y is WaitForSeconds w) w.until = Time.time + w.seconds;
-                if (y is WaitForSecondsRealtime wr) wr.until = Time.realtimeSinceStartup + wr.seconds;
                 co.waitingOn = y;
                 return;
             }
@@ -225,30 +222,6 @@ namespace UnityEngine
     {
         internal float seconds, until;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-    public class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal float seconds, until;
-        public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
-    }
-    public class WaitForEndOfFrame : YieldInstruction { }
-    public class WaitForFixedUpdate : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-    public class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> p; public WaitUntil(Func<bool> p) { this.p = p; }
-        public override bool keepWaiting => !p();
-    }
-    public class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> p; public WaitWhile(Func<bool> p) { this.p = p; }
-        public override bool keepWaiting => p();
     }
 
     public class AsyncOperation : YieldInstruction

@@ -33,13 +33,10 @@ namespace UnityEngine
         public static Action<LogType, string> sink = (t, s) => Console.WriteLine((t == LogType.Log ? "[log] " : "[" + t.ToString().ToLower() + "] ") + s);
         public static void Log(object m) => Emit(LogType.Log, m?.ToString());
         public static void Log(object m, Object context) => Log(m);
-        public static void LogFormat(string f, params object[] a) => Log(string.Format(f, a));
         public static void LogWarning(object m) => Emit(LogType.Warning, m?.ToString());
         public static void LogError(object m) => Emit(LogType.Error, m?.ToString());
         public static void LogError(object m, Object context) => LogError(m);
-        public static void LogErrorFormat(string f, params object[] a) => LogError(string.Format(f, a));
         public static void LogException(Exception e) => Emit(LogType.Exception, e.ToString());
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
         static void Emit(LogType t, string s)
         {
             sink?.Invoke(t, s);
@@ -71,9 +68,7 @@ namespace UnityEngine
             }
         }
         public static string persistentDataPath => dataPath;
-        public static string streamingAssetsPath => dataPath;
         public static void Quit() { Debug.Log("Application.Quit"); Runtime.quitRequested = true; }
-        public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
     }
 
     public static class SystemInfo
@@ -87,7 +82,6 @@ namespace UnityEngine
                 return Convert.ToHexString(bytes).ToLowerInvariant();
             }
         }
-        public static string deviceModel => "stand-in";
     }
 
     public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = LandscapeLeft }
@@ -109,8 +103,6 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> downThisFrame = new HashSet<KeyCode>();
         public static bool mouseHeld;
         public static bool GetKeyDown(KeyCode k) => downThisFrame.Contains(k);
-        public static bool GetMouseButton(int b) => mouseHeld;
-        public static int touchCount => mouseHeld ? 1 : 0;
         internal static void Reset() { mousePosition = Vector3.zero; downThisFrame.Clear(); mouseHeld = false; }
     }
 
@@ -144,10 +136,7 @@ namespace UnityEngine
             else if (typeof(Object).IsAssignableFrom(type)) { o = (Object)Activator.CreateInstance(type); o.name = path.Substring(path.LastIndexOf('/') + 1); }
             return cache[key] = o;
         }
-        public static void UnloadUnusedAssets() { }
     }
-
-    public enum CameraClearFlags { Skybox, SolidColor, Depth, Nothing }
 
     /// <summary>A camera that draws nothing; screen and world are mapped as an orthographic view facing +z.</summary>
     public class Camera : Behaviour
@@ -158,7 +147,6 @@ namespace UnityEngine
         public float nearClipPlane = 0.3f, farClipPlane = 1000;
         public float depth;
         public int cullingMask = -1;
-        public CameraClearFlags clearFlags;
         public float aspect => (float)Screen.width / Screen.height;
         public static Camera main => Runtime.AllObjects().Where(g => g.tag == "MainCamera" && g.activeInHierarchy).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null);
         float PixelsPerUnit => Screen.height / (2 * orthographicSize);
@@ -216,14 +204,8 @@ namespace UnityEngine
         public Vector3 center; public float radius = 0.5f;
         public override Bounds bounds => new Bounds(transform.TransformPoint(center), lossy(Vector3.one * radius * 2));
     }
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center; public float radius = 0.5f, height = 2;
-        public override Bounds bounds => new Bounds(transform.TransformPoint(center), lossy(new Vector3(radius * 2, height, radius * 2)));
-    }
 
     public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
-    public enum ForceMode { Force, Impulse, VelocityChange, Acceleration }
     /// <summary>Moves its object by its velocity each fixed step unless kinematic or frozen.</summary>
     public class Rigidbody : Component
     {
@@ -231,7 +213,6 @@ namespace UnityEngine
         public bool isKinematic, useGravity;
         public RigidbodyConstraints constraints;
         public float mass = 1;
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force) => velocity += mode == ForceMode.Force ? f * Time.fixedDeltaTime / mass : f;
         internal void Move() { if (!isKinematic && constraints != RigidbodyConstraints.FreezeAll) transform.position += velocity * Time.deltaTime; }
     }
 
@@ -329,12 +310,8 @@ namespace UnityEngine
         public string playing;
         public float speed = 1;
         public void SetInteger(string n, int v) => integers[n] = v;
-        public int GetInteger(string n) => integers.TryGetValue(n, out var v) ? v : 0;
-        public void SetTrigger(string n) => playing = n;
-        public void SetBool(string n, bool v) => integers[n] = v ? 1 : 0;
         public void Play(string state) => playing = state;
     }
-    public class Animation : Behaviour { public bool isPlaying; public void Play() => isPlaying = true; public void Stop() => isPlaying = false; }
 
     /// <summary>Keeps its clip and playing flag; plays for the clip's length; makes no sound.</summary>
     public class AudioSource : Behaviour
@@ -365,10 +342,6 @@ namespace UnityEngine
         public void Emit(int count) => emitted += count;
         public void Simulate(float t) { }
     }
-    public class Renderer : Component { public bool enabled = true; public Material material = new Material(); public int sortingOrder; }
-    public class MeshRenderer : Renderer { }
-    public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
-    public class Light : Behaviour { }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public class Canvas : Behaviour
@@ -377,5 +350,4 @@ namespace UnityEngine
         public Camera worldCamera;
         public int sortingOrder;
     }
-    public class CanvasGroup : Component { public float alpha = 1; public bool interactable = true, blocksRaycasts = true; }
 }

@@ -7,7 +7,6 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public abstract class UnityEventBase { }
     public class UnityEvent : UnityEventBase
@@ -18,14 +17,6 @@ namespace UnityEngine.Events
         public void RemoveAllListeners() => calls.Clear();
         public int listenerCount => calls.Count;
         public void Invoke() { foreach (var c in calls.ToArray()) c(); }
-    }
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> a) => calls.Add(a);
-        public void RemoveListener(UnityAction<T0> a) => calls.Remove(a);
-        public void RemoveAllListeners() => calls.Clear();
-        public void Invoke(T0 v) { foreach (var c in calls.ToArray()) c(v); }
     }
 }
 
@@ -42,12 +33,6 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public class EventSystem : Behaviour { public static EventSystem current; }
     public class UIBehaviour : MonoBehaviour { }
 }
 
@@ -75,7 +60,6 @@ namespace UnityEngine.UI
         public bool preserveAspect;
         public void SetNativeSize() { }
     }
-    public class RawImage : MaskableGraphic { }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public class Text : MaskableGraphic
@@ -101,12 +85,6 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
         public void OnPointerClick(PointerEventData e) { if (interactable && isActiveAndEnabled) onClick.Invoke(); }
     }
-    public class Toggle : Selectable
-    {
-        public bool isOn;
-        public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
-    }
-    public class Slider : Selectable { public float value, minValue, maxValue = 1; }
 
     public class CanvasScaler : UIBehaviour
     {
@@ -117,12 +95,4 @@ namespace UnityEngine.UI
         public Vector2 referenceResolution = new Vector2(800, 600);
         public float matchWidthOrHeight;
     }
-    public class GraphicRaycaster : UIBehaviour { }
-    public class Mask : UIBehaviour { }
-    public class LayoutGroup : UIBehaviour { }
-    public class GridLayoutGroup : LayoutGroup { }
-    public class HorizontalLayoutGroup : LayoutGroup { }
-    public class VerticalLayoutGroup : LayoutGroup { }
-    public class ContentSizeFitter : UIBehaviour { }
-    public class ScrollRect : UIBehaviour { public RectTransform content; }
 }
