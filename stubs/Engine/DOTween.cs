@@ -35,7 +35,7 @@ namespace DG.Tweening
         internal virtual void Goto(float t)
         {
             if (killed) return;
-            if (!started) { started = true; onStart?.Invoke(); if (parent == null) onPlay?.Invoke(); else onPlay?.Invoke(); Begin(); }
+            if (!started) { started = true; onStart?.Invoke(); onPlay?.Invoke(); Begin(); }
             t = Math.Min(t, FullDuration);
             position = t;
             int loop = duration <= 0 ? 0 : (int)Math.Floor(t / duration);
@@ -82,10 +82,10 @@ namespace DG.Tweening
 
     public class Tweener : Tween
     {
-        internal Func<float, int, bool, float> apply; // eased progress, loop, capture start
+        internal Action<float, int> apply; // eased progress, loop
         internal Action begin;
         internal override void Begin() => begin?.Invoke();
-        internal override void Apply(float e, int loop) => apply(e, loop, false);
+        internal override void Apply(float e, int loop) => apply(e, loop);
     }
 
     public sealed class Sequence : Tween
@@ -166,7 +166,7 @@ namespace DG.Tweening
             float from = 0;
             var tw = new Tweener { duration = duration };
             tw.begin = () => from = get();
-            tw.apply = (e, loop, _) => { set(from + (end - from) * e); return 0; };
+            tw.apply = (e, loop) => set(from + (end - from) * e);
             return Register(tw);
         }
         internal static Tweener Vector(object target, Func<Vector3> get, Action<Vector3> set, Func<Vector3, Vector3> end, float duration)
@@ -174,13 +174,12 @@ namespace DG.Tweening
             Vector3 from = Vector3.zero, to = Vector3.zero;
             var tw = new Tweener { duration = duration, target = target };
             tw.begin = () => { from = get(); to = end(from); };
-            tw.apply = (e, loop, _) =>
+            tw.apply = (e, loop) =>
             {
-                if (target is UnityEngine.Object o && !o) return 0;
+                if (target is UnityEngine.Object o && !o) return;
                 Vector3 step = to - from;
                 Vector3 baseFrom = tw.loopType == LoopType.Incremental ? from + step * loop : from;
                 set(baseFrom + step * e);
-                return 0;
             };
             return Register(tw);
         }
@@ -224,7 +223,7 @@ namespace DG.Tweening
         public static Tweener DOText(this Text t, string end, float d, bool richText = true, ScrambleMode scramble = ScrambleMode.None, string chars = null)
         {
             var tw = new Tweener { duration = d, target = t };
-            tw.apply = (e, loop, _) => { if (t) t.text = end.Substring(0, (int)Math.Round(end.Length * e)); return 0; };
+            tw.apply = (e, loop) => { if (t) t.text = end.Substring(0, (int)Math.Round(end.Length * e)); };
             return DOTween.Register(tw);
         }
     }

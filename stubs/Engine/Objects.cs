@@ -62,7 +62,6 @@ namespace UnityEngine
             t?.SetParent(parent, true);
             return c;
         }
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false);
 
         public static T FindObjectOfType<T>() where T : Object => Runtime.AllObjects().SelectMany(g => g.components).OfType<T>().FirstOrDefault();
     }
