@@ -207,9 +207,9 @@ public class Main : MonoBehaviour {
         {
             if(DataMgr.instance.lstLoginTime > 0) {
                 var lastDt = TimeUtils.TimestampToDateTime(DataMgr.instance.lstLoginTime);
-                // Only the day of the month is compared; a zero timestamp (no earlier login) skips
-                // the check.
-                if(System.DateTime.Today.Day != lastDt.Day) {
+                // The dates are compared, so another day in any month or year counts; a zero
+                // timestamp (no earlier login) skips the check.
+                if(System.DateTime.Today != lastDt.Date) {
                     EventCenter.Broadcast(EventType.dayPass);//跨天推送
                 }
             }

@@ -52,11 +52,11 @@ public class MonsterLv
         attack.text = ((int)data["attack"] + lvText * (int)data["attack_grow"]).ToString();
         lv.text = lvText.ToString();
         dengji.sprite = Resources.Load<Sprite>("atlas/lvColor/" + typeData["duty"]);
-        // Stars are only switched on here and none are switched off. The star value must not
-        // exceed the number of children under Stars.
-        for (int i = 0; i < (int)data["star"]; i++)
+        // Exactly the card's stars are lit. The star value must not exceed the number of children
+        // under Stars.
+        for (int i = 0; i < stars.transform.childCount; i++)
         {
-            stars.transform.GetChild(i).Find("lstar").gameObject.SetActive(true);
+            stars.transform.GetChild(i).Find("lstar").gameObject.SetActive(i < (int)data["star"]);
         }
         // The up texts show one level's growth, which is the gain from the next upgrade; without
         // upFlag they keep whatever text they had.

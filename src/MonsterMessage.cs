@@ -126,7 +126,7 @@ public class MonsterMessage : MonoBehaviour
         dengji.sprite = Resources.Load<Sprite>("atlas/lvColor/" + monsterData["duty"]);
         lv.text = item.lv.ToString();
         //设置碎片
-        if ((int)cardData["star"] <= 5)
+        if ((int)cardData["star"] < 5)
         {
             jinduText.gameObject.SetActive(true);
             jinduImage.gameObject.SetActive(true);
@@ -183,7 +183,7 @@ public class MonsterMessage : MonoBehaviour
         }
         
         //判断进阶、升级按钮是否可用
-        shengjiRed.SetActive(dataMgr.coin >= (int)lvData["cost"] && dataMgr.level < 100);
+        shengjiRed.SetActive(dataMgr.coin >= (int)lvData["cost"] && item.lv < 100);
         tupoRed.SetActive((int)cardData["star"] < 5 && !(dataMgr.breakSatrStone < (int)cardData["next_star_item"]));
         // Listeners are cleared first because this method runs on every open. Otherwise each open
         // would add another closure, and one click would switch several times using older cards.

@@ -61,9 +61,9 @@ public class MonsterUp : MonoBehaviour
         Dictionary<string, object> lvData = tableDataMgr.lvCost[dataItem.lv];
         MonsterName.text = monsterData["name"].ToString();
         costText.text = lvData["cost"].ToString();
-        // noUp covers the button when coins fall short or dataMgr.level is 100; lvUp repeats this
+        // noUp covers the button when coins fall short or the card's level is 100; lvUp repeats this
         // test because clicks still arrive.
-        if ((int)lvData["cost"] > dataMgr.coin || dataMgr.level == 100)
+        if ((int)lvData["cost"] > dataMgr.coin || dataItem.lv == 100)
         {
             noUp.SetActive(true);
         }
@@ -82,7 +82,7 @@ public class MonsterUp : MonoBehaviour
     public void lvUp()
     {
         int cost = (int)tableDataMgr.lvCost[dataItemSelf.lv]["cost"];
-        if (dataMgr.coin < cost || dataMgr.level == 100)
+        if (dataMgr.coin < cost || dataItemSelf.lv == 100)
         {
             return;
         }

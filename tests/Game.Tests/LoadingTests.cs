@@ -71,10 +71,11 @@ public class LoadingTests
     [Fact]
     public void ANewDayResetsTheDailyCountersAndSaves()
     {
-        int yesterday = TimeUtils.Now() - 24 * 3600;
+        // the same day of the month, a month earlier
+        int lastMonth = (int)new DateTimeOffset(DateTime.Today.AddMonths(-1).AddHours(12)).ToUnixTimeSeconds();
         var dir = Game.WriteSave(d =>
         {
-            d.isAgree = true; d.lstLoginTime = yesterday; d.lotteryCountToday = 3;
+            d.isAgree = true; d.lstLoginTime = lastMonth; d.lotteryCountToday = 3;
             d.adGetDiamondCountToday = 5; d.adGetDiamondCountTotal = 9;
             d.lotteryCountInfos.Add(new LotteryCountInfo(1, 2));
         });

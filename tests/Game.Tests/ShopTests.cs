@@ -129,6 +129,9 @@ public class ShopTests
         Assert.Equal(16, Host.Lookup(Lottery + "/GoContent/items").GetComponentsInChildren<LotteryItem>().Length);
         Assert.Equal(10, Host.Lookup(Lottery + "/GoExtraAward1").GetComponentsInChildren<AwardItem>().Length
                        + Host.Lookup(Lottery + "/GoExtraAward2").GetComponentsInChildren<AwardItem>().Length);
+        // Every bonus tile shows its item's picture.
+        foreach (var tile in Host.Lookup(Lottery).GetComponentsInChildren<AwardItem>())
+            Assert.Matches("^(equip_|reward_2)", tile.transform.Find(tile.transform.Find("ImgItem").gameObject.activeSelf ? "ImgItem" : "ImgCard").GetComponent<Image>().sprite.name);
         host.Execute("click " + Lottery + "/GoBtns/BtnLottery");
         Assert.Equal(900, DataMgr.instance.diamond);
         Assert.Equal(6, Picks.Distinct().Count());

@@ -69,9 +69,14 @@ public class TeamTests
     [Fact]
     public void LevelUpSpendsCoinsAndRaisesTheType()
     {
-        var host = OpenTeam(d => d.coin = 1000);
+        var host = OpenTeam(d => { d.coin = 1000; d.cards[1].star = 3; d.cards[1].cardIds = new[] { 231, 232, 233, 234 }; });
+        Click(host, Slot(2).yihuode);
+        host.Execute("click " + Team + "/monsterMessage/background/Button/shengji");
+        Assert.True(Host.Lookup(Team + "/up/Monster/Stars/star3/lstar").activeSelf);
         Click(host, Slot(1).yihuode);
         host.Execute("click " + Team + "/monsterMessage/background/Button/shengji");
+        Assert.True(Host.Lookup(Team + "/up/Monster/Stars/star/lstar").activeSelf);
+        Assert.False(Host.Lookup(Team + "/up/Monster/Stars/star2/lstar").activeSelf);
         Assert.True(Host.Lookup(Team + "/up").activeSelf);
         Assert.False(Host.Lookup(Team + "/up/up/noUp").activeSelf);
         host.Execute("click " + Team + "/up/up");
@@ -82,6 +87,20 @@ public class TeamTests
         Assert.Contains("<lv>2</lv>", File.ReadAllText(Game.SaveFile));
         host.Execute("frames 1");
         Assert.Contains("{\"type\":\"card_level_up\",\"data\":{\"card_type_id\":1,\"card_level\":2}}", Game.Events);
+    }
+
+    [Fact]
+    public void LevelUpStopsAtLevelHundred()
+    {
+        var host = OpenTeam(d => { d.coin = 30000; d.cards[0].lv = 100; });
+        Click(host, Slot(1).yihuode);
+        Assert.False(Host.Lookup(Team + "/monsterMessage/background/Button/shengji/shengjiRed").activeSelf);
+        host.Execute("click " + Team + "/monsterMessage/background/Button/shengji");
+        Assert.True(Host.Lookup(Team + "/up/up/noUp").activeSelf);
+        host.Execute("click " + Team + "/up/up");
+        Assert.Equal(30000, DataMgr.instance.coin);
+        Assert.Equal(100, DataMgr.instance.GetCard(1).lv);
+        Assert.Empty(Game.exceptions);
     }
 
     [Fact]
@@ -126,6 +145,7 @@ public class TeamTests
 
         host = OpenTeam(d => { d.breakSatrStone = 1000; d.cards[1].star = 5; d.cards[1].cardIds = new[] { 251, 252, 253, 254 }; });
         Click(host, Slot(2).yihuode);
+        Assert.False(Host.Lookup(Team + "/monsterMessage/background/Monster/suipian/jinduText").activeSelf);
         host.Execute("click " + Team + "/monsterMessage/background/Button/tupo");
         host.Execute("click " + Team + "/break/break");
         Assert.Equal(1000, DataMgr.instance.breakSatrStone);
