@@ -27,7 +27,8 @@ namespace DG.Tweening
         public object target;
 
         internal float FullDuration => loops < 0 ? float.PositiveInfinity : duration * loops;
-        public bool IsPlaying() => !killed && !complete && (parent != null ? parent.IsPlaying() && started : playing);
+        /// <summary>A tween in a sequence counts as playing from when it is made until it completes, as in DOTween.</summary>
+        public bool IsPlaying() => !killed && !complete && playing && (parent == null || !parent.killed);
         public bool IsActive() => !killed;
         public bool IsComplete() => complete;
 

@@ -21,11 +21,14 @@ public class LevelSceneTests
         Assert.InRange(text.text.Length, 5, 30);
         host.Execute("click Scenario/over");
         Assert.EndsWith("...", text.text);
-        host.Execute("wait 7");
+        // Each press in a stage's lead-in completes that stage.
+        host.Execute("wait 0.5");
+        host.Execute("click Scenario/over");
+        Assert.Equal(0, Host.Lookup("Scenario/panel/three").transform.localPosition.x, 1);
+        host.Execute("click Scenario/over");
         Assert.False(Host.Lookup("Scenario/panel/one").activeSelf);
         Assert.Equal(0, Host.Lookup("Scenario/panel/four").transform.localPosition.x, 1);
         host.Execute("click Scenario/over");
-        host.Execute("wait 5");
         Assert.Equal("进入战斗", Find<Text>("Scenario/Button").text);
         Assert.Equal(0, Host.Lookup("Scenario/panel/seven").transform.localPosition.x, 1);
         host.Execute("click Scenario/Button");
