@@ -31,8 +31,8 @@ public class BattleTests
         Assert.Equal(Host.Lookup("node/start").transform.position, start);
         host.Execute("wait 1");
         Assert.True(monster.transform.position.x > start.x);
-        Assert.True(monster.configuration.currentHealth < monster.configuration.maxHealth);
         host.Execute("wait 2");
+        Assert.True(monster.configuration.currentHealth < monster.configuration.maxHealth);
         Assert.Contains(Towers, t => t.configuration.currentHealth < t.configuration.maxHealth);
         Assert.True(Host.Lookup("GameUI/Fight/GoHpChgMount").transform.childCount > 0);
         host.Execute("wait 10");
@@ -102,23 +102,22 @@ public class BattleTests
     }
 
     [Fact]
-    public void PoisonDamagerProjectilePoisonsTheMonsterItWasAimedAt()
+    public void PoisonShotsPoisonTheirTargetAndHitThroughItsTrigger()
     {
-        var host = Game.StartLevel(d => d.level = 1);
-        var aimed = Launch(211);
-        var other = Launch(311);
-        other.transform.position += new Vector3(0, 0.2f, 0);
-        var shot = new GameObject("shot");
-        shot.transform.position = aimed.position + new Vector3(-3, 0, 0);
-        shot.AddComponent<SphereCollider>().isTrigger = true;
-        shot.AddComponent<Rigidbody>().isKinematic = true;
-        var damager = shot.AddComponent<PoisonDamager>();
-        damager.damage = 3;
-        damager.duration = 1;
-        shot.AddComponent<HomingLinearProjectile>().SetHomingTarget(aimed);
-        host.Execute("wait 0.5");
-        Assert.NotNull(aimed.GetComponent<AgentPoison>());
-        Assert.Null(other.GetComponent<AgentPoison>());
+        var host = Game.StartLevel(d => d.level = 6);
+        var monster = Launch(311);
+        // the plain tower's shots do nothing here; the poison shot's hit lands at half
+        monster.GetComponent<DamageCollider>().damageScale = 0;
+        monster.GetComponent<DamageTrigger>().damageScale = 0.5f;
+        float max = monster.configuration.maxHealth;
+        for (int i = 0; i < 90 && monster.GetComponent<AgentPoison>() == null; i++) host.Execute("frames 1");
+        Assert.NotNull(Host.Lookup("tower/tower13/attack/poisonShot(Clone)"));
+        Assert.NotNull(monster.GetComponent<AgentPoison>());
+        Assert.Equal(max - 11 * 0.5f, monster.configuration.currentHealth);
+        monster.transform.position = new Vector3(-50, 0, 0);
+        monster.speed = 0;
+        host.Execute("wait 1.1");
+        Assert.Null(monster.GetComponent<AgentPoison>());
     }
 
     [Fact]
@@ -138,55 +137,22 @@ public class BattleTests
     }
 
     [Fact]
-    public void DamageZonesScaleTheHitsOfDamagersThatMeetThem()
+    public void TowersShootAndTheShotHitsThroughTheMonstersZone()
     {
-        Runtime.Reset();
-        var target = new GameObject("target");
-        target.AddComponent<BoxCollider>();
-        var body = target.AddComponent<DamageableBehaviour>();
-        var zone = target.AddComponent<DamageCollider>();
-        zone.damageScale = 2;
-        var bolt = new GameObject("bolt");
-        bolt.transform.position = new Vector3(-3, 0, 0);
-        bolt.AddComponent<BoxCollider>();
-        bolt.AddComponent<Rigidbody>().velocity = new Vector3(10, 0, 0);
-        var damager = bolt.AddComponent<DragonDamager>();
-        damager.damage = 5;
-        damager.maxDamageCount = 1;
-        Runtime.Run(0.5f);
-        Assert.Equal(90, body.configuration.currentHealth);
-        Assert.Equal(1, damager.damagedCount);
-
-        var trigger = new GameObject("trigger");
-        trigger.transform.position = new Vector3(20, 0, 0);
-        trigger.AddComponent<BoxCollider>().isTrigger = true;
-        var triggerBody = trigger.AddComponent<DamageableBehaviour>();
-        trigger.AddComponent<DamageTrigger>().damageScale = 0.5f;
-        var spark = new GameObject("spark");
-        spark.transform.position = new Vector3(17, 0, 0);
-        spark.AddComponent<BoxCollider>();
-        spark.AddComponent<Rigidbody>().velocity = new Vector3(10, 0, 0);
-        spark.AddComponent<DragonDamager>().damage = 8;
-        Runtime.Run(0.5f);
-        Assert.Equal(96, triggerBody.configuration.currentHealth);
-
-        var wall = new GameObject("wall");
-        wall.transform.position = new Vector3(0, 10, 0);
-        wall.AddComponent<BoxCollider>();
-        var shell = new GameObject("shell");
-        shell.transform.position = new Vector3(0, 7, 0);
-        shell.AddComponent<BoxCollider>();
-        shell.AddComponent<Rigidbody>().velocity = new Vector3(0, 10, 0);
-        var mover = shell.AddComponent<ProjectileMover>();
-        mover.flash = new GameObject("flash");
-        mover.hit = new GameObject("hit");
-        mover.hit.AddComponent<ParticleSystem>();
-        mover.SetDestination(wall.transform.position);
-        Runtime.Run(0.1f);
-        Assert.Contains(Runtime.Roots, g => g.name == "flash(Clone)");
-        Runtime.Run(0.5f);
-        Assert.False(shell);
-        Assert.Contains(Runtime.Roots, g => g.name == "hit(Clone)");
+        var host = Game.StartLevel(d => d.level = 1);
+        var monster = Launch(311);
+        monster.GetComponent<DamageCollider>().damageScale = 2;
+        float max = monster.configuration.maxHealth;
+        GameObject fired = null;
+        for (int i = 0; i < 60 && fired == null; i++) { host.Execute("frames 1"); fired = Host.Lookup("tower/tower1/attack/shot(Clone)"); }
+        var shot = fired.GetComponent<DragonDamager>();
+        Assert.Equal(6, shot.damage);
+        int hits = 0;
+        shot.hasDamaged += _ => hits++;
+        for (int i = 0; i < 30 && hits == 0; i++) host.Execute("frames 1");
+        Assert.Equal(max - 12, monster.configuration.currentHealth);
+        // the impact ends the shot at once
+        Assert.False(shot);
     }
 
     [Fact]
@@ -196,6 +162,7 @@ public class BattleTests
         var monster = Launch(211);
         host.Execute("wait 0.5");
         Singleton<GameStateManager>.instance.Pause();
+        host.Execute("wait 0.5"); // a shot already on its way lands
         Vector3 at = monster.transform.position;
         float hp = monster.configuration.currentHealth;
         host.Execute("wait 2");
@@ -236,6 +203,22 @@ public class BattleTests
         Assert.All(Towers, t => Assert.Equal(t.configuration.maxHealth, t.configuration.currentHealth));
         Assert.Equal(49, Host.Lookup("GameUI/Fight/QiPan/GameController").GetComponentsInChildren<Item>().Length);
         Assert.Empty(Game.exceptions);
+    }
+
+    [Fact]
+    public void ClearingTheSecondToLastLevelLeadsToTheLastAndTheLastStays()
+    {
+        var host = Game.StartLevel(d => d.level = 9);
+        void BreakTowers() { foreach (var t in Towers) t.TakeDamage(10000, t.position, Singleton<LevelManager>.instance.monsterAlignment, false); host.Execute("wait 3"); }
+        BreakTowers();
+        Assert.Equal(10, DataMgr.instance.level);
+        Assert.True(Host.Lookup("GameUI/Fight/BtnToNext").activeSelf);
+        host.Execute("click GameUI/Fight/BtnToNext");
+        host.Execute("frames 2");
+        Assert.Equal(3, Towers.Count);
+        BreakTowers();
+        Assert.False(Host.Lookup("GameUI/Fight/BtnToNext").activeSelf);
+        Assert.Contains("<level>10</level>", File.ReadAllText(Game.SaveFile));
     }
 
     [Fact]

@@ -136,6 +136,20 @@ public class BoardTests
     }
 
     [Fact]
+    public void ALaunchedCardsQualityCountsAsMoreLevelsOfGrowth()
+    {
+        var host = Game.StartLevel(d => d.level = 2);
+        var card = Board.allItems[3, 3];
+        card.data.quality = 2;
+        var row = TableDataMgr.Ins.cardList[card.data.id];
+        Drag(host, card, new Vector3(270, 700));
+        host.Execute("wait 1");
+        var monster = Object.FindObjectOfType<Agent>();
+        Assert.Equal((int)row["life"] + 2 * (int)row["life_grow"], monster.configuration.maxHealth);
+        Assert.Equal((int)row["attack"] + 2 * (int)row["attack_grow"], monster.attack);
+    }
+
+    [Fact]
     public void MergeMakesOneHigherCardWithTheQualityAndCoinRules()
     {
         var host = Game.StartLevel(d => d.level = 2);

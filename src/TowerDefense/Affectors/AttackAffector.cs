@@ -1,7 +1,12 @@
 /*
- * A tower's gun: every 1 / fireRate seconds (stretched by reduceSpeed, 1 = full speed) it hits the
- * nearest target in its targetter's range for damage, unless the battle is paused or over.
+ * A tower's gun: every 1 / fireRate seconds (stretched by reduceSpeed, 1 = full speed) it fires its
+ * projectile at the nearest target in its targetter's range, unless the battle is paused or over.
+ * The shot homes on the target and carries damage in its damager; the target's damage zones take
+ * the hit.
  */
+using ActionGameFramework.Health;
+using ActionGameFramework.Projectiles;
+using Core.Health;
 using Core.Utilities;
 using TowerDefense.Game;
 using TowerDefense.Targetting;
@@ -15,6 +20,7 @@ namespace TowerDefense.Affectors
         public float fireRate = 1;
         public float reduceSpeed = 1;
         public Targetter towerTargetter;
+        public GameObject projectile;
 
         float m_FireTimer;
 
@@ -42,7 +48,12 @@ namespace TowerDefense.Affectors
                 return;
             }
             m_FireTimer = 1f / fireRate;
-            target.TakeDamage(damage, target.position, alignment, true);
+            GameObject shot = Instantiate(projectile, transform.position, Quaternion.identity, transform);
+            shot.GetComponent<HomingLinearProjectile>().SetHomingTarget(target);
+            var damager = shot.GetComponent<DragonDamager>();
+            damager.alignment = new SerializableIAlignmentProvider { unityObjectReference = alignment as Object };
+            damager.SetDamage(damage);
+            shot.GetComponent<ProjectileMover>().SetDestination(target.position);
         }
     }
 }

@@ -1,7 +1,8 @@
 /*
  * Runs one level's battle. On Start it builds the level's enemy towers under the object tagged
  * tower from the tower table, and it raises levelFailed (the enemy side has lost) once, when the
- * last of them is removed. IsLast, GetNextId and GoToNextLevel walk the group table.
+ * last of them is removed. IsLast and GetNextId answer for the level this battle is for (taken
+ * when the scene starts, as clearing it moves DataMgr on); GoToNextLevel loads DataMgr's level.
  */
 using System;
 using System.Collections.Generic;
@@ -24,10 +25,12 @@ namespace TowerDefense.Level
 
         readonly List<Tower> m_Towers = new List<Tower>();
         bool m_Failed;
+        int m_Level;
 
         protected override void Awake()
         {
             base.Awake();
+            m_Level = DataMgr.instance.level;
             monsterAlignment = ScriptableObject.CreateInstance<SimpleAlignment>();
             towerAlignment = ScriptableObject.CreateInstance<SimpleAlignment>();
             monsterAlignment.opponents.Add(towerAlignment);
@@ -41,10 +44,9 @@ namespace TowerDefense.Level
             {
                 return;
             }
-            int level = DataMgr.instance.level;
             foreach (var row in TableDataMgr.Ins.towers.Values)
             {
-                if ((int)row["level"] == level)
+                if ((int)row["level"] == m_Level)
                 {
                     BuildTower(row, holders[0].transform);
                 }
@@ -52,15 +54,15 @@ namespace TowerDefense.Level
         }
 
         /// <summary>
-        /// type 1 shoots (attack damage every 1 / rate s), type 2 poisons the monsters in its range
-        /// (attack damage rate times a second, lasting duration s after they leave).
+        /// type 1 shoots (a shot of attack damage every 1 / rate s), type 2 poisons the monsters in
+        /// its range (attack damage rate times a second, lasting duration s after they leave), type 3
+        /// shoots poison shots.
         /// </summary>
         Tower BuildTower(Dictionary<string, object> row, Transform parent)
         {
             var go = new GameObject("tower" + row["id"]);
             go.transform.SetParent(parent, false);
             go.transform.localPosition = new Vector3((float)row["x"], 0, 0);
-            go.AddComponent<BoxCollider>();
             var tower = go.AddComponent<Tower>();
             tower.configuration.alignmentProvider = towerAlignment;
             tower.configuration.SetMaxHealth((int)row["life"]);
@@ -83,6 +85,7 @@ namespace TowerDefense.Level
                 attack.towerTargetter = targetter;
                 attack.damage = (int)row["attack"];
                 attack.fireRate = (float)row["rate"];
+                attack.projectile = Resources.Load<GameObject>((int)row["type"] == 3 ? "Towers/poisonShot" : "Towers/shot");
             }
             m_Towers.Add(tower);
             tower.removed += OnTowerRemoved;
@@ -106,7 +109,7 @@ namespace TowerDefense.Level
 
         public int GetNextId()
         {
-            return DataMgr.instance.level + 1;
+            return m_Level + 1;
         }
 
         /// <summary>Loads the scene of the level DataMgr now holds.</summary>
