@@ -46,9 +46,9 @@ public class BattleTests
         Game.StartLevel(d => d.level = 1);
         var heavy = Launch(111);
         heavy.TakeDamage(6, heavy.position, TowerSide, false);
-        Assert.Equal(80 - (6 - 2), heavy.configuration.currentHealth);
+        Assert.Equal(90 - (6 - 2), heavy.configuration.currentHealth);
         heavy.TakeDamage(1, heavy.position, TowerSide, false);
-        Assert.Equal(76, heavy.configuration.currentHealth);
+        Assert.Equal(86, heavy.configuration.currentHealth);
 
         var knight = Launch(411);
         knight.TakeDamage(6, knight.position, TowerSide, false);

@@ -145,8 +145,9 @@ public class BoardTests
         Drag(host, card, new Vector3(270, 700));
         host.Execute("wait 1");
         var monster = Object.FindObjectOfType<Agent>();
-        Assert.Equal((int)row["life"] + 2 * (int)row["life_grow"], monster.configuration.maxHealth);
-        Assert.Equal((int)row["attack"] + 2 * (int)row["attack_grow"], monster.attack);
+        // level 1 and quality 2: three levels of growth
+        Assert.Equal((int)row["life"] + 3 * (int)row["life_grow"], monster.configuration.maxHealth);
+        Assert.Equal((int)row["attack"] + 3 * (int)row["attack_grow"], monster.attack);
     }
 
     [Fact]

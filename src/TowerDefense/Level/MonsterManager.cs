@@ -1,7 +1,7 @@
 /*
  * Sends the player's monsters onto the lane: CreateMonster spawns the card's monster at startNode
- * with the card table's life, attack and speed, life and attack grown by the card's level and
- * by its quality (each quality point counts as one more level).
+ * with the card table's life, attack and speed, each grown by level times its growth as the team
+ * screen shows them, its quality counting as that many more levels.
  */
 using System.Collections.Generic;
 using Core.Utilities;
@@ -19,7 +19,7 @@ namespace TowerDefense.Level
             Dictionary<string, object> row = TableDataMgr.Ins.cardList[cardId];
             int typeId = (int)row["type_id"];
             Card card = DataMgr.instance.GetCard(typeId);
-            int grow = (card == null ? 0 : card.lv - 1) + quality;
+            int grow = (card == null ? 0 : card.lv) + quality;
             // The monster's model is the one of the card's tier, as on the board.
             int tier = card == null ? 0 : Mathf.Max(0, System.Array.IndexOf(card.cardIds, cardId));
             string[] models = (string[])TableDataMgr.Ins.monsters[typeId]["model"];
