@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ActionGameFramework.Health;
-using ActionGameFramework.Projectiles;
 using Core.Health;
 using Core.Utilities;
 using TowerDefense.Affectors;
@@ -21,6 +20,10 @@ public class BattleTests
     static Agent Launch(int cardId) => Singleton<MonsterManager>.instance.CreateMonster(cardId, 0);
     static List<Tower> Towers => Host.Lookup("tower").GetComponentsInChildren<Tower>().ToList();
     static SimpleAlignment TowerSide => Singleton<LevelManager>.instance.towerAlignment;
+    static void FramesUntil(Host host, System.Func<bool> done, int most)
+    {
+        for (int i = 0; i < most && !done(); i++) host.Execute("frames 1");
+    }
 
     [Fact]
     public void MonsterWalksToTheTowersAndBothSidesFightUntilOneFalls()
@@ -110,7 +113,7 @@ public class BattleTests
         monster.GetComponent<DamageCollider>().damageScale = 0;
         monster.GetComponent<DamageTrigger>().damageScale = 0.5f;
         float max = monster.configuration.maxHealth;
-        for (int i = 0; i < 90 && monster.GetComponent<AgentPoison>() == null; i++) host.Execute("frames 1");
+        FramesUntil(host, () => monster.GetComponent<AgentPoison>() != null, 90);
         Assert.NotNull(Host.Lookup("tower/tower13/attack/poisonShot(Clone)"));
         Assert.NotNull(monster.GetComponent<AgentPoison>());
         Assert.Equal(max - 11 * 0.5f, monster.configuration.currentHealth);
@@ -143,13 +146,13 @@ public class BattleTests
         var monster = Launch(311);
         monster.GetComponent<DamageCollider>().damageScale = 2;
         float max = monster.configuration.maxHealth;
-        GameObject fired = null;
-        for (int i = 0; i < 60 && fired == null; i++) { host.Execute("frames 1"); fired = Host.Lookup("tower/tower1/attack/shot(Clone)"); }
-        var shot = fired.GetComponent<DragonDamager>();
+        const string fired = "tower/tower1/attack/shot(Clone)";
+        FramesUntil(host, () => Host.Lookup(fired) != null, 60);
+        var shot = Host.Lookup(fired).GetComponent<DragonDamager>();
         Assert.Equal(6, shot.damage);
         int hits = 0;
         shot.hasDamaged += _ => hits++;
-        for (int i = 0; i < 30 && hits == 0; i++) host.Execute("frames 1");
+        FramesUntil(host, () => hits > 0, 30);
         Assert.Equal(max - 12, monster.configuration.currentHealth);
         // the impact ends the shot at once
         Assert.False(shot);
