@@ -70,6 +70,10 @@ public class ShopTests
     public void WatchingAnAdPaysDiamondsAndCountsTheClaim()
     {
         var host = OpenShop(d => { d.diamond = 3; d.adGetDiamondCountTotal = 1; });
+        // A tap while no ad is loaded only starts a load; the next tap shows it and is paid once.
+        GameAd.GameAdManager.instance.rewardAd = null;
+        host.Execute("click " + Slots + "/GoDiamond/GoContent/GoBtn/BtnGet");
+        host.Execute("wait 0.5");
         host.Execute("click " + Slots + "/GoDiamond/GoContent/GoBtn/BtnGet");
         host.Execute("frames 2");
         Assert.Equal(3 + 120, DataMgr.instance.diamond);
@@ -162,6 +166,18 @@ public class ShopTests
         Assert.Equal(7, Picks.Count);
         Assert.Equal(7, Picks.Distinct().Count());
         Assert.Contains("<int>" + Picks[6] + "</int>", Save.Split("<lotterySelectedIndexs>")[1]);
+
+        // The next shop's draw takes its own ad pick.
+        host.Execute("click " + Lottery + "/safe/BtnBack");
+        host.Execute("wait 0.5");
+        host.Execute("click " + Slots + "/GoEquip/GoContent/GoItem2/BtnGet");
+        host.Execute("click " + Lottery + "/GoBtns/BtnLottery");
+        var ad = Host.Lookup(Lottery + "/GoBtns/BtnLottery").GetComponent<Button>();
+        for (int i = 0; i < 600 && !ad.interactable; i++) host.Execute("frames 1");
+        host.Execute("click " + Lottery + "/GoBtns/BtnLottery");
+        host.Execute("frames 2");
+        host.Execute("click " + Lottery + "/GoHighlightItem/LotteryItem(Clone)#1");
+        Assert.Equal(7, DataMgr.instance.GetLotteryInfo(2).lotterySelectedIndexs.Count);
     }
 
     [Fact]
@@ -187,6 +203,16 @@ public class ShopTests
         host.Execute("wait 0.5");
         host.Execute("click " + Lottery + "/GoBtns/BtnRefresh");
         Assert.Equal("150", Text(Lottery + "/GoBtns/BtnLottery/GoLottery/TxtTip"));
+        // A collect as soon as the last cursor lands, before the lines show, still pays the
+        // completed row's bonus (this seed picks 15, 11, 10, 9, 8, 3: row 8-11).
+        host.Execute("wait 0.5");
+        UnityEngine.Random.InitState(10);
+        host.Execute("click " + Lottery + "/GoBtns/BtnLottery");
+        var refresh = Host.Lookup(Lottery + "/GoBtns/BtnRefresh").GetComponent<Button>();
+        for (int i = 0; i < 600 && !refresh.interactable; i++) host.Execute("frames 1");
+        host.Execute("click " + Lottery + "/GoBtns/BtnRefresh");
+        Assert.Equal(7, Host.Lookup(Lottery + "/GoRewards/RewardItems/scroll/items").GetComponentsInChildren<RewardItem>().Length);
+        host.Execute("click " + Lottery + "/ImgMask");
         host.Execute("click " + Lottery + "/GoBg/BtnRule");
         Assert.True(On(Lottery + "/GoRule"));
         host.Execute("click " + Lottery + "/safe/BtnBack");

@@ -33,6 +33,7 @@ namespace Core.UI
         }
         private void InitData()
         {
+            m_LightStates.Clear();
             for (var i = 1; i <= DOT_IMG_NUM; i++)
             {
                 // Odd-numbered dots start lit and even-numbered dots start dark, which gives the

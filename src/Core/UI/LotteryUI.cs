@@ -471,7 +471,7 @@ namespace Core.UI
 
         /// <summary>
         /// Debounces clicks by m_MinClickInternal (0.2 s) of real time, which Time.timeScale does
-        /// not affect. Only refresh and SaveData stamp m_LstClickTime.
+        /// not affect. Refresh, the ad button and SaveData stamp m_LstClickTime.
         /// </summary>
         private bool CanClick()
         {
@@ -517,6 +517,11 @@ namespace Core.UI
             LotteryItemInfo info = null;
             RewardInfo rewardInfo = null;
             List<RewardInfo> rewards = new List<RewardInfo>();
+            // A collect before the delayed line reveal shows the lines now, so they are paid.
+            if (m_IsDelayShowLine)
+            {
+                DelayShowLine();
+            }
             for(int i = 0; i < m_SelectedIndexs.Count; i++)
             {
                 info = m_LotteryItemInfos[m_SelectedIndexs[i]];
@@ -582,10 +587,13 @@ namespace Core.UI
             }
             mySoundManager.PlaySound("button");
 
-            // In Lottery the button shows its ad face. OnAdClose is subscribed here and
-            // unsubscribes itself. Clicks in AdLottery, AdSelected or End do nothing.
+            // In Lottery the button shows its ad face. OnAdClose is subscribed here once, however
+            // often the button is pressed before an ad closes, and unsubscribes itself. Clicks in
+            // AdLottery, AdSelected or End do nothing.
             if (m_State == LotteryState.Lottery)
             {
+                m_LstClickTime = Time.realtimeSinceStartup;
+                GameAd.GameAdManager.instance.onAdClose -= OnAdClose;
                 GameAd.GameAdManager.instance.onAdClose += OnAdClose;
                 GameAd.GameAdManager.instance.ShowRewardAd();
             }
@@ -721,6 +729,7 @@ namespace Core.UI
             m_ExtraItemInfos = dataInfo.extraItemInfos;
             m_SelectedIndexs = dataInfo.lotterySelectedIndexs;
             m_State = LotteryState.Beg;
+            m_AdSelectedCount = 0;
 
             // Example with lotteryNormalCount 6: 0 saved indices give Beg, and 6 give Lottery,
             // since an ad watched without a pick is not kept. 7 give AdSelected with
@@ -1283,7 +1292,11 @@ namespace Core.UI
             if (m_AniLeftTime <= 0)
             {
                 UpdAni();
-                m_AniLeftTime = GetAniCheckTime(m_aniCurRound);
+                // A landing in UpdAni has set its own pause, which stands.
+                if (m_AniLeftTime <= 0)
+                {
+                    m_AniLeftTime = GetAniCheckTime(m_aniCurRound);
+                }
             }
         }
 

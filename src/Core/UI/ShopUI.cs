@@ -95,8 +95,9 @@ namespace Core.UI
         void OnGetDiamond()
         {
             MySoundManager.Insatnce.PlaySound("button", false, 1);
-            // Subscribes before the ad is shown. OnAdClose removes itself again, so one
-            // subscription pays out for one closed ad.
+            // Subscribes once before the ad is shown, also when an earlier tap found no ad loaded.
+            // OnAdClose removes itself again, so one subscription pays out for one closed ad.
+            GameAd.GameAdManager.instance.onAdClose -= OnAdClose;
             GameAd.GameAdManager.instance.onAdClose += OnAdClose;
             GameAd.GameAdManager.instance.ShowRewardAd();
         }
@@ -276,7 +277,7 @@ namespace Core.UI
             // rows leave the layout alone.
             if (row != m_ShowCardRow)
             {
-                float cardContentHeight = 515 * row + 40 * (row - 1);
+                float cardContentHeight = 515 * row + 40 * Mathf.Max(row - 1, 0);
                 CardContent_Rect.sizeDelta = new Vector2(CardContent_Rect.rect.width, cardContentHeight);
                 Card_Rect.sizeDelta = new Vector2(Card_Rect.rect.width, cardContentHeight + 80);
                 ScrollContent_Rect.sizeDelta = new Vector2(ScrollContent_Rect.rect.width, 1800 + cardContentHeight);
