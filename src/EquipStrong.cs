@@ -53,7 +53,8 @@ public class EquipStrong : MonoBehaviour {
         strongCost.text = strong["stone"].ToString();
         Item.GetComponent<EquipItem>().InitItem(info,"strong");
         ItemHigh.GetComponent<EquipItem>().InitItem(info, "strongHigh");
-        if(dataMgr.strongNum < (int)strong["stone"])
+        // Level 100 is the cap, as on the worn piece's red badge; the lock also shows there.
+        if(dataMgr.strongNum < (int)strong["stone"] || tmp.lv >= 100)
         {
             strongEnable.SetActive(true);
         }
@@ -67,8 +68,8 @@ public class EquipStrong : MonoBehaviour {
         // info must have been set by an earlier InitUI, or reading info.lv throws
         // NullReferenceException.
         Dictionary<string, object> strongItem = tableDataMgr.strongCost[info.lv];
-        // strongEnable is the shortage lock, so its visibility alone decides whether the upgrade
-        // goes ahead.
+        // strongEnable is the lock for a shortage or the level cap, so its visibility alone
+        // decides whether the upgrade goes ahead.
         if (strongEnable.activeInHierarchy)
         {
             return;

@@ -79,6 +79,8 @@ public class EquipUI : MonoBehaviour
         two = transform.Find("king/two").gameObject;
         three = transform.Find("king/three").gameObject;
         four = transform.Find("king/four").gameObject;
+        five = transform.Find("king/five").gameObject;
+        six = transform.Find("king/six").gameObject;
         equipments = transform.Find("bag/equipments").gameObject;
         items = equipments.transform.Find("scroll/Items").gameObject;
         bagItem = items.transform.Find("bagItem").gameObject;

@@ -106,8 +106,8 @@ public class Main : MonoBehaviour {
                 // Integer maths maps 0..100 to x -450..450; at 33 the result is -450 + 297 = -153.
                 king_walk.transform.localPosition = new Vector3(-450 + 900 * culload / 100 , 0 , 0 );
             }
-            if( culload == 100 ){
-                // This branch runs every frame the bar is full until the scene switches.
+            if( culload == 100 && !aync.allowSceneActivation ){
+                // This branch runs once, on the frame the bar fills; the scene then activates.
                 aync.allowSceneActivation = true;
                 AddLoadEndBury();
             }

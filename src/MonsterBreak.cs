@@ -89,7 +89,7 @@ public class MonsterBreak : MonoBehaviour
         
         item.setItemData(id, dataItem.typeId, dataItem.lv,tableDataMgr);
         // A next_star_id of 0 means there is no higher entry, so the right side repeats the
-        // current card and the increase texts keep whatever they last showed.
+        // current card and the increase arrows are hidden.
         int idhigh = (int)cardData["next_star_id"] == 0 ? id : (int)cardData["next_star_id"];
         itemHigh.setItemData(idhigh,dataItem.typeId,dataItem.lv,tableDataMgr);
         if (idhigh != id)
@@ -101,6 +101,10 @@ public class MonsterBreak : MonoBehaviour
             int lifeData = (int)cardDatahigh["life"] - (int)cardData["life"] + (dataItem.lv * ((int)cardDatahigh["life_grow"] - (int)cardData["life_grow"]));
             int attackData = (int)cardDatahigh["attack"] - (int)cardData["attack"] + (dataItem.lv * ((int)cardDatahigh["attack_grow"] - (int)cardData["attack_grow"]));
             itemHigh.setUpData(lifeData, attackData);
+        }
+        else
+        {
+            itemHigh.NoBreak();
         }
 
         // Kept for breakStar, which reads its star, typeId and cardIds.
@@ -279,10 +283,12 @@ public class MonsterItem
     }
 
     /// <summary>
-    /// Writes only the increase numbers; the visibility of lifeUp and atkUp is not touched here.
+    /// Writes the increase numbers and shows lifeUp and atkUp, which NoBreak hides.
     /// </summary>
     public void setUpData(int lifeData,int attackData)
     {
+        lifeUp.SetActive(true);
+        atkUp.SetActive(true);
         lifeUpText.text = lifeData.ToString();
         attackUpText.text = attackData.ToString();
     }

@@ -118,14 +118,19 @@ public class MySoundManager
         asTemp.pitch = pitch;
         asTemp.Play();
 
-        // The source rejoins the idle list after the clip's length in seconds, measured in scaled
-        // time because WaitForSeconds follows Time.timeScale.
+        // The source rejoins the idle list once it has stopped playing, and no sooner than the
+        // clip's length in seconds, measured in scaled time because WaitForSeconds follows
+        // Time.timeScale. A looping source stays out until stopSoundLoop lets it end.
         Singleton<GameManager>.instance.StartCoroutine(RecoveryAS(ac.length, asTemp));
     }
 
     private IEnumerator RecoveryAS(float time, AudioSource asTemp)
     {
         yield return new WaitForSeconds(time);
+        while (asTemp.isPlaying)
+        {
+            yield return null;
+        }
         m_Insatnce.soundAS.Add(asTemp);
     }
 
@@ -135,11 +140,11 @@ public class MySoundManager
     /// <param name="name"></param>
     public void stopSoundLoop(string name)
     {
-        // Only the idle list is searched, so a source still waiting in RecoveryAS is not reached.
-        // Clearing loop lets a clip end after its current pass instead of cutting it off.
-        foreach (AudioSource audio in m_Insatnce.soundAS)
+        // Every effect source is searched, also one still waiting in RecoveryAS. Clearing loop
+        // lets a clip end after its current pass instead of cutting it off.
+        foreach (AudioSource audio in m_Insatnce.asObj.GetComponents<AudioSource>())
         {
-            if (audio.clip.name == name) {
+            if (audio != m_Insatnce.bgmAS && audio.clip.name == name) {
                 audio.loop = false;
             }
         }

@@ -15,7 +15,8 @@ public class ReadExcelMgr {
 	public static void ReadExcel(string name,Dictionary<int,Dictionary<string,object>> tableList)
 	{
 		TextAsset textAsset = Resources.Load (path+name, typeof(TextAsset)) as TextAsset;
-		string[] lines = textAsset.text.Split ('\n');
+		// Trailing line breaks are dropped, so a file that ends in a newline has no empty last row.
+		string[] lines = textAsset.text.TrimEnd().Split ('\n');
 	
 		// Row 0 gives the column names and row 1 their types, and data starts at row 2. Example:
 		// names "id lv cost", types "int int arr" and row "1001 5 1,2" give key 1001 mapped to

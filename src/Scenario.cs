@@ -73,7 +73,7 @@ public class Scenario : MonoBehaviour
             playScenario();
         });
         string scene_name = (string)TableDataMgr.Ins.maps[DataMgr.instance.level]["scene_name"];
-        async = SceneManager.LoadSceneAsync("level1");
+        async = SceneManager.LoadSceneAsync(scene_name);
         // With activation off, the loaded scene waits and the operation does not finish until
         // toLevelOne sets the flag to true.
         async.allowSceneActivation = false;

@@ -112,7 +112,7 @@ public class EquipTests
     }
 
     [Fact]
-    public void StrengtheningWithTooFewStonesChangesNothing()
+    public void StrengtheningWithTooFewStonesOrAtTheCapChangesNothing()
     {
         var host = OpenEquip(stones: 5, open: false);
         Assert.False(Host.Lookup("GameUI/Content/BtnEquip/equipRed").activeSelf);
@@ -124,5 +124,15 @@ public class EquipTests
         host.Execute("click " + Equip + "/bag/strong/strongBtn");
         Assert.Equal(5, DataMgr.instance.strongNum);
         Assert.All(DataMgr.instance.equipList, e => Assert.Equal(1, e.lv));
+
+        // A piece at level 100 is at its cap.
+        host = OpenEquip(stones: 1000, open: false);
+        DataMgr.instance.equipList[0].lv = 100;
+        host.Execute("click GameUI/Content/BtnEquip/equipment");
+        host.Execute("click " + Equip + "/bag/qianghua/Btn");
+        Assert.True(Host.Lookup(Equip + "/bag/strong/strongBtn/strongEnable").activeSelf);
+        host.Execute("click " + Equip + "/bag/strong/strongBtn");
+        Assert.Equal(1000, DataMgr.instance.strongNum);
+        Assert.Equal(100, DataMgr.instance.equipList[0].lv);
     }
 }

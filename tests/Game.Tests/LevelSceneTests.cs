@@ -68,7 +68,11 @@ public class LevelSceneTests
         var host = Game.StartLevel(d => d.level = 5);
         Assert.True(Host.Lookup("GameUI/Fight/GuanKa/bg").activeSelf);
         Assert.Contains("Audio(BossWaring, looping)", host.Tree("SoundManger"));
-        host.Execute("wait 2.5");
+        // An effect played after one pass of the loop takes another source.
+        host.Execute("wait 1.2");
+        MySoundManager.Insatnce.PlaySound("button");
+        Assert.Contains("Audio(BossWaring, looping)", host.Tree("SoundManger"));
+        host.Execute("wait 1.3");
         Assert.False(Host.Lookup("GameUI/Fight/GuanKa/bg").activeSelf);
         Assert.DoesNotContain("Audio(BossWaring, looping)", host.Tree("SoundManger"));
     }

@@ -11,7 +11,7 @@ public class TableTests
         var root = Directory.CreateTempSubdirectory("res").FullName;
         Directory.CreateDirectory(Path.Combine(root, "DataExcel"));
         File.WriteAllText(Path.Combine(root, "DataExcel", "sample.txt"),
-            "id name rate list data skip\nint string float arr json other\n7 abc 1.5 1,2 [{\"id\":3}] x\n8 d 2 3 [] y");
+            "id name rate list data skip\nint string float arr json other\n7 abc 1.5 1,2 [{\"id\":3}] x\n8 d 2 3 [] y\n");
         string old = Resources.root;
         Resources.root = root;
         try

@@ -150,6 +150,11 @@ public class TeamTests
         host.Execute("click " + Team + "/break/break");
         Assert.Equal(1000, DataMgr.instance.breakSatrStone);
         Assert.Equal(5, DataMgr.instance.GetCard(2).star);
+        // No next star: the increase arrows hide, and come back for a card that has one.
+        Assert.False(Host.Lookup(Team + "/break/MonsterHigh/life_img/up").activeSelf);
+        Click(host, Slot(1).yihuode);
+        host.Execute("click " + Team + "/monsterMessage/background/Button/tupo");
+        Assert.True(Host.Lookup(Team + "/break/MonsterHigh/attack_img/up").activeSelf);
     }
 
     [Fact]
