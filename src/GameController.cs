@@ -817,9 +817,11 @@ public class GameController : MonoBehaviour
                 }
             }
             // With an even tableColumn, this flip makes rows alternate into a checkerboard. With
-            // an odd count such as 7, the seven in-row flips already land on the opposite sprite,
-            // so this flip brings every row back to the same starting sprite.
-            isBackGroundOne = !isBackGroundOne;
+            // an odd count such as 7, the seven in-row flips already land on the opposite sprite.
+            if (tableColumn % 2 == 0)
+            {
+                isBackGroundOne = !isBackGroundOne;
+            }
         }
 
         return true;
@@ -1906,7 +1908,7 @@ public class GameController : MonoBehaviour
                 var tt = rewards[i].transform.DOScale(Vector3.one, 0.2f);
                 // The last card's pop-in reveals the next-level button, unless this is the final
                 // level.
-                if (i == list.Count - 1)
+                if (i == Mathf.Min(list.Count, rewards.Count) - 1)
                 {
                     tt.OnComplete(() =>
                     {

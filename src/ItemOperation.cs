@@ -77,7 +77,8 @@ public class ItemOperation : MonoBehaviour
         Vector3 dir = item.module.transform.TransformDirection(Vector3.forward);
         RaycastHit hitInfo;
         LayerMask mask = 512;
-        bool flag = Physics.Raycast(item.module.transform.position, dir, out hitInfo, 1000, mask);
+        // A collider without an Item, which Update also skips, counts as no piece.
+        bool flag = Physics.Raycast(item.module.transform.position, dir, out hitInfo, 1000, mask) && hitInfo.collider.GetComponent<Item>() != null;
         // With no piece under the model and the model below the line, the model slides back and
         // the press marker is cleared.
         if (!flag && sp.y < line.y)

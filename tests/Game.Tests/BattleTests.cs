@@ -73,7 +73,9 @@ public class BattleTests
         Assert.Null(monster.GetComponent<AgentPoison>());
         host.Execute("wait 1.5");
         Assert.NotNull(monster.GetComponent<AgentPoison>());
-        monster.transform.position = new Vector3(-50, 0, 0);
+        var inRange = monster.transform.position;
+        var away = new Vector3(-50, 0, 0);
+        monster.transform.position = away;
         monster.speed = 0;
         host.Execute("wait 1");
         Assert.NotNull(monster.GetComponent<AgentPoison>());
@@ -82,6 +84,17 @@ public class BattleTests
         Assert.True(monster.configuration.currentHealth < hp);
         host.Execute("wait 2");
         Assert.Null(monster.GetComponent<AgentPoison>());
+
+        // Leaving and coming back before its time runs out: after the last exit the poison ends
+        // on time, and it stays on while the monster is back inside.
+        monster.GetComponent<DamageCollider>().damageScale = 0;
+        monster.configuration.SetMaxHealth(1000);
+        foreach (var to in new[] { inRange, away, inRange, away }) { monster.transform.position = to; host.Execute("wait 0.5"); }
+        host.Execute("wait 3.2");
+        Assert.Null(monster.GetComponent<AgentPoison>());
+        foreach (var to in new[] { inRange, away, inRange }) { monster.transform.position = to; host.Execute("wait 0.5"); }
+        host.Execute("wait 3");
+        Assert.NotNull(monster.GetComponent<AgentPoison>());
     }
 
     [Fact]
@@ -101,6 +114,14 @@ public class BattleTests
         Assert.Equal(hp - 9, monster.configuration.currentHealth);
         poison.RemovePoison(2);
         host.Execute("frames 1");
+        Assert.Null(monster.GetComponent<AgentPoison>());
+
+        // One delayed removal ends a factor however often it was applied.
+        poison = monster.gameObject.AddComponent<AgentPoison>();
+        poison.Initialize(3, 1, 1);
+        poison.Initialize(3, 1, 1);
+        poison.DelayRemovePoison(3);
+        host.Execute("wait 1.1");
         Assert.Null(monster.GetComponent<AgentPoison>());
     }
 
@@ -132,11 +153,29 @@ public class BattleTests
         var gun = Towers[0].GetComponentInChildren<AttackAffector>();
         Assert.NotNull(Towers[0].GetComponent<TowerReduceSpeed>());
         Assert.Equal(0.8f, gun.reduceSpeed);
+        var inRange = dragon.transform.position;
         dragon.transform.position = new Vector3(-50, 0, 0);
         dragon.speed = 0;
         host.Execute("wait 2.5");
         Assert.Null(Towers[0].GetComponent<TowerReduceSpeed>());
         Assert.Equal(1f, gun.reduceSpeed);
+
+        // Out and back in: the slow holds while the dragon stays in range.
+        dragon.transform.position = inRange;
+        host.Execute("wait 0.5");
+        dragon.transform.position = new Vector3(-50, 0, 0);
+        host.Execute("wait 0.5");
+        dragon.transform.position = inRange;
+        host.Execute("wait 3.5");
+        Assert.Equal(0.8f, gun.reduceSpeed);
+
+        // One delayed removal ends a slow however often it was applied.
+        var slow = Towers[1].gameObject.AddComponent<TowerReduceSpeed>();
+        slow.Initialize(1, 0.5f);
+        slow.Initialize(1, 0.5f);
+        slow.DelayRemoveSlow(0.5f);
+        host.Execute("wait 1.1");
+        Assert.Null(Towers[1].GetComponent<TowerReduceSpeed>());
     }
 
     [Fact]

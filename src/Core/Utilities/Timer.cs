@@ -63,6 +63,12 @@ namespace Core.Utilities
             }
         }
 
+        /// <summary>Stops ticking the timer until it is started again.</summary>
+        public void StopTimer(Timer timer)
+        {
+            m_Timers.Remove(timer);
+        }
+
         public void Update()
         {
             float delta = m_Unscaled ? UnityEngine.Time.unscaledDeltaTime : UnityEngine.Time.deltaTime;

@@ -1,7 +1,8 @@
 /*
  * Poisons agents while they are in the targetter's range and keeps the poison for a set time after
  * they leave. The targetter's enter event attaches or reinitializes an AgentPoison on the agent.
- * The exit event starts or resets a per-agent timer whose callback removes that poison. Update
+ * The exit event starts a per-agent timer whose callback removes that poison, and a new entry
+ * stops it. Update
  * ticks the shared TimeCtrl so those timers advance, and OnDestroy unhooks the events and sends
  * every tracked poison to delayed removal.
  */
@@ -88,9 +89,9 @@ namespace TowerDefense.Affectors {
             }
 
             var component = target.gameObject.GetComponent<AgentPoison>();
-            if (component != null) {
+            // One removal for each time this affector poisoned the agent.
+            while (component != null && poisons.Remove(component)) {
                 component.RemovePoison(poisonFactor);
-                poisons.Remove(component);
             }
         }
 
@@ -100,6 +101,11 @@ namespace TowerDefense.Affectors {
                 return;
             }
 
+            // Back in range, the exit timer no longer runs.
+            var timer = GetTimer(agent);
+            if (timer != null) {
+                m_TimeCtrl.StopTimer(timer);
+            }
             AttachPoisonComponent(agent);
         }
 
@@ -112,13 +118,13 @@ namespace TowerDefense.Affectors {
             var timer = GetTimer(agent);
 
             if (timer == null) {
-                // Poison is not removed on exit; it lasts another duration, and a later exit calls
-                // Reset on the same timer instead.
+                // Poison is not removed on exit; it lasts another duration, and a later exit starts
+                // the same timer again instead.
                 timer = new Timer(duration, () => RemovePoisonComponent(agent));
                 m_TimerDic.Add(agent.GetHashCode(), timer);
                 m_TimeCtrl.StartTimer(timer);
             } else {
-                timer.Reset();
+                m_TimeCtrl.StartTimer(timer);
             }
         }
 

@@ -1,7 +1,7 @@
 /*
  * Slows towers in the targetter's range by attaching a TowerReduceSpeed to each tower that enters.
- * On exit the slow is removed at once, and a per-tower timer of the set duration is started or
- * reset; when it fires, it runs the removal again. Update ticks the shared TimeCtrl for these
+ * On exit the slow is removed at once, and a per-tower timer of the set duration is started (a new
+ * entry stops it); when it fires, it runs the removal again. Update ticks the shared TimeCtrl for these
  * timers. Disabling or destroying the component sends every tracked slow to delayed removal. Awake
  * replaces the effect prefab with one loaded from Resources.
  */
@@ -87,9 +87,9 @@ namespace TowerDefense.Affectors {
             }
 
             var component = target.gameObject.GetComponent<TowerReduceSpeed>();
-            if (component != null) {
+            // Only a slow this affector still holds is removed, so a repeat removal does nothing.
+            if (component != null && slowers.Remove(component)) {
                 component.RemoveSlow(slowFactor);
-                slowers.Remove(component);
             }
         }
 
@@ -99,6 +99,11 @@ namespace TowerDefense.Affectors {
                 return;
             }
 
+            // Back in range, the exit timer no longer runs.
+            var timer = GetTimer(tower);
+            if (timer != null) {
+                m_TimeCtrl.StopTimer(timer);
+            }
             AttachSlowComponent(tower);
         }
 
@@ -109,7 +114,7 @@ namespace TowerDefense.Affectors {
             }
 
             // The slow is removed immediately here; the timer below only repeats the removal
-            // later.
+            // later, which finds nothing left unless the tower has come back.
             RemoveSlowComponent(tower);
 
             var timer = GetTimer(tower);
@@ -119,7 +124,7 @@ namespace TowerDefense.Affectors {
                 m_TimerDic.Add(tower.GetHashCode(), timer);
                 m_TimeCtrl.StartTimer(timer);
             } else {
-                timer.Reset();
+                m_TimeCtrl.StartTimer(timer);
             }
         }
 

@@ -3,7 +3,8 @@
  * Each Initialize call adds a per-tick damage factor and keeps the highest tick rate seen for that
  * factor. UpdateEffect then picks the largest factor and its rate, and Update deals that damage
  * every 1/rate seconds. DelayRemovePoison starts or restarts a per-factor timer that calls
- * RemovePoison, and the component destroys itself once no factors remain or the agent is removed.
+ * RemovePoison for every application of that factor, and the component destroys itself once no
+ * factors remain or the agent is removed.
  */
 using UnityEngine;
 using Core.Health;
@@ -15,7 +16,8 @@ namespace TowerDefense.Agents
     public class AgentPoison : AgentEffect
     {
         /// <summary>
-        /// Holds one entry per Initialize call, so a factor applied twice must be removed twice.
+        /// Holds one entry per Initialize call, so a factor applied twice must be removed twice
+        /// (the delayed removal does so).
         /// </summary>
         protected List<float> m_CurrentEffects = new List<float>();
         protected GameObject m_PoisonFx;
@@ -99,7 +101,8 @@ namespace TowerDefense.Agents
             Timer timer = GetTimer(poisonFactor);
             if (timer == null)
             {
-                timer = new Timer(m_Duration, () => { RemovePoison(poisonFactor); });
+                // The factor's one timer ends every application of it.
+                timer = new Timer(m_Duration, () => { while (m_CurrentEffects.Contains(poisonFactor)) RemovePoison(poisonFactor); });
                 m_TimerDic.Add(poisonFactor, timer);
                 m_TimeCtrl.StartTimer(timer);
                 return;
@@ -133,8 +136,8 @@ namespace TowerDefense.Agents
 
         void UpdateEffect()
         {
-            // Starts at 1, so factors below 1 never win: factors 3 and 5 give 5.
-            float factor = 1.0f;
+            // The largest factor wins: factors 3 and 5 give 5, and 0.5 alone gives 0.5.
+            float factor = 0f;
             foreach (float current in m_CurrentEffects)
             {
                 factor = Mathf.Max(factor, current);
@@ -142,7 +145,7 @@ namespace TowerDefense.Agents
             float rate = 0f;
             if (m_EffectDics.TryGetValue(factor, out rate))
             {
-                m_PoisonTime = Mathf.Min(rate, m_PoisonTime);
+                m_PoisonTime = Mathf.Min(1.0f / rate, m_PoisonTime);
                 m_PoisonRate = rate;
                 m_PoisonFactor = factor;
             }

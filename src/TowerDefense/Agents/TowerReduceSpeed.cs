@@ -2,7 +2,7 @@
  * Slows a tower's attacks while one or more slow effects are applied to it. Each Initialize call
  * adds a slow factor, and UpdateEffect writes the smallest factor, at most 1, into the tower's
  * child AttackAffector as reduceSpeed. DelayRemoveSlow starts or restarts a per-factor timer that
- * calls RemoveSlow, which recomputes the factor. Once no factors remain or the tower is removed,
+ * calls RemoveSlow for every application of that factor, which recomputes the factor. Once no factors remain or the tower is removed,
  * the component returns its pooled effect and destroys itself.
  */
 using UnityEngine;
@@ -18,7 +18,7 @@ namespace TowerDefense.Agents
     {
         /// <summary>
         /// One entry per Initialize call, so a repeated factor needs one RemoveSlow for each time
-        /// it was applied.
+        /// it was applied (the delayed removal does so).
         /// </summary>
         protected List<float> m_CurrentEffects = new List<float>();
         protected GameObject m_SlowFx;
@@ -94,7 +94,8 @@ namespace TowerDefense.Agents
             Timer timer = GetTimer(slowFactor);
             if (timer == null)
             {
-                timer = new Timer(m_Duration, () => { RemoveSlow(slowFactor); });
+                // The factor's one timer ends every application of it.
+                timer = new Timer(m_Duration, () => { while (m_CurrentEffects.Contains(slowFactor)) RemoveSlow(slowFactor); });
                 m_TimerDic.Add(slowFactor, timer);
                 m_TimeCtrl.StartTimer(timer);
                 return;
