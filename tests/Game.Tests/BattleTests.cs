@@ -20,10 +20,6 @@ public class BattleTests
     static Agent Launch(int cardId) => Singleton<MonsterManager>.instance.CreateMonster(cardId, 0);
     static List<Tower> Towers => Host.Lookup("tower").GetComponentsInChildren<Tower>().ToList();
     static SimpleAlignment TowerSide => Singleton<LevelManager>.instance.towerAlignment;
-    static void FramesUntil(Host host, System.Func<bool> done, int most)
-    {
-        for (int i = 0; i < most && !done(); i++) host.Execute("frames 1");
-    }
 
     [Fact]
     public void MonsterWalksToTheTowersAndBothSidesFightUntilOneFalls()
@@ -134,7 +130,7 @@ public class BattleTests
         monster.GetComponent<DamageCollider>().damageScale = 0;
         monster.GetComponent<DamageTrigger>().damageScale = 0.5f;
         float max = monster.configuration.maxHealth;
-        FramesUntil(host, () => monster.GetComponent<AgentPoison>() != null, 90);
+        Game.FramesUntil(host, () => monster.GetComponent<AgentPoison>() != null, 90);
         Assert.NotNull(Host.Lookup("tower/tower13/attack/poisonShot(Clone)"));
         Assert.NotNull(monster.GetComponent<AgentPoison>());
         Assert.Equal(max - 11 * 0.5f, monster.configuration.currentHealth);
@@ -186,12 +182,12 @@ public class BattleTests
         monster.GetComponent<DamageCollider>().damageScale = 2;
         float max = monster.configuration.maxHealth;
         const string fired = "tower/tower1/attack/shot(Clone)";
-        FramesUntil(host, () => Host.Lookup(fired) != null, 60);
+        Game.FramesUntil(host, () => Host.Lookup(fired) != null, 60);
         var shot = Host.Lookup(fired).GetComponent<DragonDamager>();
         Assert.Equal(6, shot.damage);
         int hits = 0;
         shot.hasDamaged += _ => hits++;
-        FramesUntil(host, () => hits > 0, 30);
+        Game.FramesUntil(host, () => hits > 0, 30);
         Assert.Equal(max - 12, monster.configuration.currentHealth);
         // the impact ends the shot at once
         Assert.False(shot);

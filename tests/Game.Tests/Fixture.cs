@@ -45,6 +45,12 @@ public static class Game
         }) { IsBackground = true }.Start();
     }
 
+    /// <summary>Steps frames until done holds, at most the given number.</summary>
+    public static void FramesUntil(Host host, Func<bool> done, int most)
+    {
+        for (int i = 0; i < most && !done(); i++) host.Execute("frames 1");
+    }
+
     /// <summary>Forgets the game's in-memory state, as a new process would.</summary>
     public static void Forget()
     {

@@ -173,7 +173,7 @@ public class ShopTests
         host.Execute("click " + Slots + "/GoEquip/GoContent/GoItem2/BtnGet");
         host.Execute("click " + Lottery + "/GoBtns/BtnLottery");
         var ad = Host.Lookup(Lottery + "/GoBtns/BtnLottery").GetComponent<Button>();
-        for (int i = 0; i < 600 && !ad.interactable; i++) host.Execute("frames 1");
+        Game.FramesUntil(host, () => ad.interactable, 600);
         host.Execute("click " + Lottery + "/GoBtns/BtnLottery");
         host.Execute("frames 2");
         host.Execute("click " + Lottery + "/GoHighlightItem/LotteryItem(Clone)#1");
@@ -209,7 +209,7 @@ public class ShopTests
         UnityEngine.Random.InitState(10);
         host.Execute("click " + Lottery + "/GoBtns/BtnLottery");
         var refresh = Host.Lookup(Lottery + "/GoBtns/BtnRefresh").GetComponent<Button>();
-        for (int i = 0; i < 600 && !refresh.interactable; i++) host.Execute("frames 1");
+        Game.FramesUntil(host, () => refresh.interactable, 600);
         host.Execute("click " + Lottery + "/GoBtns/BtnRefresh");
         Assert.Equal(7, Host.Lookup(Lottery + "/GoRewards/RewardItems/scroll/items").GetComponentsInChildren<RewardItem>().Length);
         host.Execute("click " + Lottery + "/ImgMask");

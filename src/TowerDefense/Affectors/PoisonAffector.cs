@@ -2,9 +2,8 @@
  * Poisons agents while they are in the targetter's range and keeps the poison for a set time after
  * they leave. The targetter's enter event attaches or reinitializes an AgentPoison on the agent.
  * The exit event starts a per-agent timer whose callback removes that poison, and a new entry
- * stops it. Update
- * ticks the shared TimeCtrl so those timers advance, and OnDestroy unhooks the events and sends
- * every tracked poison to delayed removal.
+ * stops it. Update ticks the shared TimeCtrl so those timers advance, and OnDestroy unhooks the
+ * events and sends every tracked poison to delayed removal.
  */
 using ActionGameFramework.Health;
 using System.Collections.Generic;
@@ -122,10 +121,8 @@ namespace TowerDefense.Affectors {
                 // the same timer again instead.
                 timer = new Timer(duration, () => RemovePoisonComponent(agent));
                 m_TimerDic.Add(agent.GetHashCode(), timer);
-                m_TimeCtrl.StartTimer(timer);
-            } else {
-                m_TimeCtrl.StartTimer(timer);
             }
+            m_TimeCtrl.StartTimer(timer);
         }
 
         protected void RemovePoisons() {

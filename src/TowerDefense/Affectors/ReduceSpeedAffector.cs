@@ -1,9 +1,9 @@
 /*
  * Slows towers in the targetter's range by attaching a TowerReduceSpeed to each tower that enters.
  * On exit the slow is removed at once, and a per-tower timer of the set duration is started (a new
- * entry stops it); when it fires, it runs the removal again. Update ticks the shared TimeCtrl for these
- * timers. Disabling or destroying the component sends every tracked slow to delayed removal. Awake
- * replaces the effect prefab with one loaded from Resources.
+ * entry stops it); when it fires, it runs the removal again. Update ticks the shared TimeCtrl for
+ * these timers. Disabling or destroying the component sends every tracked slow to delayed
+ * removal. Awake replaces the effect prefab with one loaded from Resources.
  */
 using ActionGameFramework.Health;
 using System.Collections.Generic;
@@ -122,10 +122,8 @@ namespace TowerDefense.Affectors {
             if (timer == null) {
                 timer = new Timer(duration, () => RemoveSlowComponent(tower));
                 m_TimerDic.Add(tower.GetHashCode(), timer);
-                m_TimeCtrl.StartTimer(timer);
-            } else {
-                m_TimeCtrl.StartTimer(timer);
             }
+            m_TimeCtrl.StartTimer(timer);
         }
 
         protected void RemoveSlowers() {

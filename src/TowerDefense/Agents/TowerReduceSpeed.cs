@@ -2,8 +2,9 @@
  * Slows a tower's attacks while one or more slow effects are applied to it. Each Initialize call
  * adds a slow factor, and UpdateEffect writes the smallest factor, at most 1, into the tower's
  * child AttackAffector as reduceSpeed. DelayRemoveSlow starts or restarts a per-factor timer that
- * calls RemoveSlow for every application of that factor, which recomputes the factor. Once no factors remain or the tower is removed,
- * the component returns its pooled effect and destroys itself.
+ * calls RemoveSlow for every application of that factor, which recomputes the factor. Once no
+ * factors remain or the tower is removed, the component returns its pooled effect and destroys
+ * itself.
  */
 using UnityEngine;
 using Core.Health;
