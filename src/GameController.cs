@@ -164,8 +164,8 @@ public class GameController : MonoBehaviour
     private List<int> comboList = new List<int>();
 
     /// <summary>
-    /// ManipulateBoomList raises this by one per merge. Update zeroes it only when the combo
-    /// display expires, so merges less than 2 s apart keep adding up.
+    /// ManipulateBoomList raises this by one per merge. Update zeroes it once 2 s pass without a
+    /// merge, so merges less than 2 s apart keep adding up.
     /// </summary>
     public int comnboCount = 0;
 
@@ -1282,12 +1282,11 @@ public class GameController : MonoBehaviour
     /// </summary>
     private void checkComboCount(int count)
     {
-        // Combos below 3 are counted but not shown. Each shown combo restarts the 2 s display
-        // timer, and while the pop tween is playing the count is queued rather than cutting the
-        // animation short.
+        // Every merge restarts the 2 s timer. Combos below 3 are counted but not shown, and while
+        // the pop tween is playing the count is queued rather than cutting the animation short.
+        timer = 2.0f;
         if (count >= 3)
         {
-            timer = 2.0f;
             combo.transform.SetAsLastSibling();
             combo.SetActive(true);
             if (comboTwn.tween.IsPlaying())
@@ -1534,7 +1533,7 @@ public class GameController : MonoBehaviour
             timer -= Time.deltaTime;
         }
         // The combo display and the combo count end together when the timer runs out.
-        if (combo.activeSelf && timer <= 0)
+        if (comnboCount > 0 && timer <= 0)
         {
             combo.SetActive(false);
             comnboCount = 0;

@@ -68,9 +68,10 @@ public class MonsterLv
 
     /// <summary>
     /// The badge is reset to y -20 on each call so repeated upgrades replay from the same start. It
-    /// rises to 40 over 0.3 s and then hides.
+    /// rises to 40 over 0.3 s and then hides; a repeat call ends the earlier rise first.
     /// </summary>
     public void upSuccess() {
+        success.transform.DOKill();
         success.transform.localPosition = new Vector3(0, -20,0);
         success.SetActive(true);
         success.transform.DOLocalMoveY(40, 0.3f).OnPlay(() =>

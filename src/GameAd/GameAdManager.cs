@@ -279,13 +279,18 @@ namespace GameAd
 
         /// <summary>
         /// The interaction and download listeners are attached before the ad is given to the
-        /// manager, so they are already in place once ShowRewardAd can see it.
+        /// manager, so they are already in place once ShowRewardAd can see it. An ad that an
+        /// earlier load left in place is disposed, as LoadRewardAd does.
         /// </summary>
         public void OnRewardVideoAdLoad(RewardVideoAd ad)
         {
             Debug.Log("OnRewardVideoAdLoad");
             ad.SetRewardAdInteractionListener(new RewardAdInteractionListener(m_Manager));
             ad.SetDownloadListener(new AppDownloadListener(m_Manager));
+            if (m_Manager.rewardAd != null)
+            {
+                m_Manager.rewardAd.Dispose();
+            }
             m_Manager.rewardAd = ad;
         }
 

@@ -207,6 +207,7 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
+        public static int DOKill(this Component c, bool complete = false) { var ts = DOTween.active.Where(t => t.target == (object)c).ToList(); ts.ForEach(t => t.Kill(complete)); return ts.Count; }
         public static Tweener DOMove(this Transform t, Vector3 end, float d, bool snapping = false) => DOTween.Vector(t, () => t.position, v => t.position = v, _ => end, d);
         public static Tweener DOMoveX(this Transform t, float end, float d, bool snapping = false) => DOTween.Vector(t, () => t.position, v => t.position = v, f => new Vector3(end, f.y, f.z), d);
         public static Tweener DOMoveY(this Transform t, float end, float d, bool snapping = false) => DOTween.Vector(t, () => t.position, v => t.position = v, f => new Vector3(f.x, end, f.z), d);
