@@ -2,7 +2,7 @@
  * Runs a merge board of Item cards laid out in a tableRow by tableColumn grid, together with the
  * bottom tab bar, level-clear rewards and analytics events. Awake finds the scene objects and
  * primes the Item prefab, then Start builds the grid with InitGame, which restores saved cells
- * from staticDataMgr.allItemAttrs except on levels where level % 5 == 1. FillSameItemsList2 finds
+ * from staticDataMgr.allItemAttrs except on levels where level % 5 == 1. FillSameItemsList finds
  * a straight run of three, ManipulateBoomList replaces it with one higher-tier card, ItemsDrop and
  * CreateNewItem compact and refill the columns, and AllBoom looks for cascades. Every step that
  * moves or removes a card keeps allItems, allPos and staticDataMgr.allItemAttrs in step, and
@@ -103,14 +103,14 @@ public class GameController : MonoBehaviour
     public Vector3[,] allPos = null;
 
     /// <summary>
-    /// Scratch list shared by getAllDirectionItemBoom and getItemBoom. FillSameItemsList2 clears it
+    /// Scratch list shared by getAllDirectionItemBoom and getItemBoom. FillSameItemsList clears it
     /// before each use, so its contents only hold during one check.
     /// </summary>
     public List<Item> sameItemsList;
 
     /// <summary>
     /// AllBoom reads its Count after each CheckAroundBoom call, and the diagonal branch of
-    /// FillSameItemsList2 appends to it.
+    /// FillSameItemsList appends to it.
     /// </summary>
     public List<Item> boomList;
 
@@ -1610,7 +1610,7 @@ public class GameController : MonoBehaviour
     /// <summary>
     /// 根据点获取其占的八方向的点，递归再获取其其占的八个方向的方向点
     /// </summary>
-    public void FillSameItemsList2(Item current, bool flag = true)
+    public void FillSameItemsList(Item current, bool flag = true)
     {
         // A card at the top tier cannot merge further, so it is marked checked and AllBoom skips
         // it.

@@ -54,7 +54,7 @@ public class Item : MonoBehaviour
         // Both lists are cleared first so results from an earlier check don't leak into this one.
         controller.sameItemsList.Clear();
         controller.boomList.Clear();
-        controller.FillSameItemsList2(this,flag);
+        controller.FillSameItemsList(this,flag);
     }
 
     public void PlayMusic() {

@@ -707,10 +707,10 @@ namespace Core.UI
         /// The first flag shows the blocking mask button and the second shows its hint.
         /// HighlightItem passes (true, false), so no hint shows while the player picks.
         /// </summary>
-        private void ShowMask(bool isShow, bool isShow2)
+        private void ShowMask(bool isShow, bool isShowHint)
         {
             Mask_Btn.gameObject.SetActive(isShow);
-            MaskShow_Go.SetActive(isShow2);
+            MaskShow_Go.SetActive(isShowHint);
         }
         #endregion
 
