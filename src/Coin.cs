@@ -7,7 +7,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Core.Utilities;
-using UnityEngine.SceneManagement;
 
 public class Coin : MonoBehaviour {
 
@@ -66,7 +65,6 @@ public class Coin : MonoBehaviour {
 
     void UpdateCoin(int coinNum)
     {
-        Scene currentLoadScene = SceneManager.GetActiveScene();
         // A positive or negative amount is added to the stored total, e.g. 120 coins plus 30 shows
         // 150, and the result is saved at once.
         dataMgr.coin += coinNum;

@@ -104,15 +104,15 @@ public class EquipItem : MonoBehaviour
             message.SetActive(true);
             // Each bonus is the per-level factor times the level in percent, e.g. an hp factor of
             // 0.5 at level 2 shows 100%.
-            life.text = ((float)tmpInfo["hp"] * ((float)(tmp.lv)) * 100).ToString() + "%";
-            attack.text = ((float)tmpInfo["atk"] * ((float)(tmp.lv)) * 100).ToString() + "%";
+            life.text = ((float)tmpInfo["hp"] * tmp.lv * 100).ToString() + "%";
+            attack.text = ((float)tmpInfo["atk"] * tmp.lv * 100).ToString() + "%";
             if (flag == "strongHigh")
             {
                 // The preview redraws caption and bonuses for one level higher, e.g. level 2 with
                 // hp 0.5 shows level 3 and 150%.
                 text.text = string.Format("<color={0}>等级:{1}</color>", tmpInfo["color"], (tmp.lv + 1).ToString());
-                life.text = ((float)tmpInfo["hp"] * ((float)(tmp.lv + 1)) * 100).ToString() + "%";
-                attack.text = ((float)tmpInfo["atk"] * ((float)(tmp.lv + 1)) * 100).ToString() + "%";
+                life.text = ((float)tmpInfo["hp"] * (tmp.lv + 1) * 100).ToString() + "%";
+                attack.text = ((float)tmpInfo["atk"] * (tmp.lv + 1) * 100).ToString() + "%";
 
                 lvUp.SetActive(true);
                 // The up labels show the gain from one level, which is the bare factor in percent.

@@ -558,7 +558,7 @@ public class GameController : MonoBehaviour
         var pp = GameObject.Find("GameUI").GetComponent<CanvasScaler>();
         // A screen wider than 9:16, with width / height above 0.5625, gives 100. Anything at or
         // below gives 0, including exactly 1080×1920.
-        pp.matchWidthOrHeight = ((float)Screen.width) / ((float)Screen.height) > .5625f ? 100 : 0;
+        pp.matchWidthOrHeight = (float)Screen.width / Screen.height > .5625f ? 100 : 0;
 
         // 初始化默认面板
         SetFuncTab(GameFuncTab.Fight);
@@ -655,7 +655,6 @@ public class GameController : MonoBehaviour
             {
                 // Each fighter's model entry must hold at least four prefab names, one per tier.
                 string[] model = (string[])tableDataMgr.monsters[dataMgr.fightMonster[j]]["model"];
-                var GameObj = Resources.Load<GameObject>("Monsters/Soldier/Prefabs_UI/" + model[i]);
                 item.modules.Add(Resources.Load<GameObject>("Monsters/Soldier/Prefabs_UI/" + model[i]));
             }
         }
@@ -703,13 +702,13 @@ public class GameController : MonoBehaviour
         // Ratio of designed columns to actual columns; designColumn 6 and tableColumn 7 give
         // 0.857. tableColumn scaled cells then span exactly designColumn unscaled widths, so the
         // board width stays the same whatever the cell count.
-        return ((float)designColumn) / 1f / ((float)tableColumn);
+        return (float)designColumn / tableColumn;
     }
 
     private float GetItemScaleY()
     {
         // Same rule for height: tableRow scaled cells cover designRow unscaled heights.
-        return ((float)designRow) / 1f / ((float)tableRow);
+        return (float)designRow / tableRow;
     }
 
     /// <summary>
